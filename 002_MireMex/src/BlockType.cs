@@ -1,0 +1,37 @@
+namespace MireMex
+{
+    public enum BlockType
+    {
+        None = 0,
+        Ground1 = 1,
+        Ground2 = 2,
+        Ground3 = 3,
+        Ground7 = 7,
+        Ground8 = 8,
+        Ground9 = 9,
+        Ground11 = 11,
+        Ground18 = 18,
+        Ground20 = 20,
+        Ground58 = 58,
+        Ground59 = 59,
+        Block = 6,
+        MirrorBlock = 19,
+        Needle = 38,
+        Door = 42,
+        LifeBlock = 12,
+        WarpFirstDoorTop = 36,
+        WarpFirstDoorBottom = 55,
+        WarpSecondDoorTop = 37,
+        WarpSecondDoorBottom = 56,
+        AnimtionBlockTopMin = 60,
+        AnimtionBlockTopMax = 63,
+        JumpBlock = 64,
+        ChangeVisibleBlock = 65,
+        ActionNeedleType = 66,
+        MirrorChangeNeedle = 67,
+        AnimtionBlockBottomMin = 79,
+        AnimtionBlockBottomMax = 82,
+        Switch = 10,
+        PlayerTop = 1,
+    }
+}

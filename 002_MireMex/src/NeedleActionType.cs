@@ -1,0 +1,10 @@
+namespace MireMex
+{
+    public enum NeedleActionType
+    {
+        Attack,
+        MoveUp,
+        MoveDown,
+        Stop,
+    }
+}

@@ -1,0 +1,97 @@
+/*
+ * Reads and writes a line-based text format in which each line is comma-separated key:value pairs,
+ * such as a:1,b:2, mapped to one dictionary per line. WriteData produces lines that LoadText can
+ * read back.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace MireMex
+{
+    public class TextBasic
+    {
+
+        public static LoadData LoadText(string fileName)
+        {
+            List<Dictionary<string, string>> texts = new List<Dictionary<string, string>>();
+            string[] oneLine;
+            try
+            {
+                oneLine = File.ReadAllLines(fileName);
+            }
+            catch (FileNotFoundException)
+            {
+                // The message is printed and the same exception is rethrown, so callers still see
+                // the missing file.
+                Console.WriteLine("file not found");
+                throw;
+            }
+
+            foreach (string str in oneLine)
+            {
+                texts.Add(LoadDictionary(str));
+            }
+            LoadData rdata = new LoadData(texts);
+            return rdata;
+        }
+
+        public static void WriteData(string fileName,
+            List<Dictionary<string,string>> writeDataList)
+        {
+            string writedata = "";
+            string[] put=new string[writeDataList.Count];
+            int num = 0;
+            int wcount;
+            int wedge;
+
+            foreach (var wlist in writeDataList)
+            {
+                wcount = wlist.Count;
+                wedge = 1;
+                writedata="";
+                foreach (var item in wlist)
+                {
+                    // A comma follows every pair but the last, so {a:1, b:2} becomes a:1,b:2.
+                    if (wedge < wcount)
+                    {
+                        writedata += item.Key + ":" + item.Value + ",";
+                    }
+                    else
+                    {
+                        writedata += item.Key + ":" + item.Value;
+                    }
+                    wedge++;
+                }
+                put[num] = writedata;
+                num++;
+            }
+            try
+            {
+                // An IOException is swallowed, which leaves the file unwritten with no report to
+                // the caller.
+                File.WriteAllLines(fileName, put);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        static private Dictionary<string,string> LoadDictionary(string str)
+        {
+            Dictionary<string, string> text = new Dictionary<string, string>();
+            string[] data = str.Split(new char[] { ',' });
+            string[] word;
+            foreach (string dt in data)
+            {
+                // Only the text between the first and second colon becomes the value, so k:1:2
+                // stores 1. A piece with no colon, including an empty line, throws
+                // IndexOutOfRangeException, and a repeated key throws from Add.
+                word = dt.Split(new char[]{':'});
+                text.Add(word[0] , word[1]);
+            }
+            return text;
+        }
+
+    }
+}
