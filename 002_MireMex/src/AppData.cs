@@ -6,6 +6,7 @@
 using Microsoft.Xna.Framework;
 using Platinum;
 using System.Collections.Generic;
+using Serializer = System.Serializer;
 
 namespace MireMex
 {

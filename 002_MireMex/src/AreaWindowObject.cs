@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Serializer = System.Serializer;
 using Microsoft.Xna.Framework;
 
 namespace MireMex

@@ -1,5 +1,6 @@
 using System.Xml.Serialization;
 using System.Collections.Generic;
+using Serializer = System.Serializer;
 using Microsoft.Xna.Framework;
 
 namespace MireMex

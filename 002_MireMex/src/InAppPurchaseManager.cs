@@ -2,10 +2,6 @@ using System;
 using System.Linq;
 
 using Sce.PlayStation.Core;
-using Sce.PlayStation.Core.Environment;
-using Sce.PlayStation.Core.Graphics;
-using Sce.PlayStation.Core.Input;
-using Sce.PlayStation.Core.Imaging;
 using Sce.PlayStation.Core.Services;
 
 namespace MireMex

@@ -39,7 +39,7 @@ namespace MireMex {
 			TouchPoint data;
 			for (int i = 0; i < TouchPointMax; ++i) {
 				var status = (InputState)touchStatus[i];
-				if (status == InputState.None) continue;
+				if (status == InputState.Free) continue;
 				var repeat = IsRepeatPush(touchPressCount[i]);
 				data = new TouchPoint {
 					State = status,
@@ -83,10 +83,10 @@ namespace MireMex {
 			UpdateStatus(ref buttonStatus[(int)VirtualButtons.Down], ref pressCount[(int)VirtualButtons.Down], GetDownStatus());
 			UpdateStatus(ref buttonStatus[(int)VirtualButtons.Left], ref pressCount[(int)VirtualButtons.Left], GetLeftStatus());
 			UpdateStatus(ref buttonStatus[(int)VirtualButtons.Right], ref pressCount[(int)VirtualButtons.Right], GetRightStatus());
-			UpdateStatus(ref buttonStatus[(int)VirtualButtons.ButtonA], ref pressCount[(int)VirtualButtons.ButtonA], GetAStatus());
-			UpdateStatus(ref buttonStatus[(int)VirtualButtons.ButtonB], ref pressCount[(int)VirtualButtons.ButtonB], GetBStatus());
-			UpdateStatus(ref buttonStatus[(int)VirtualButtons.ButtonX], ref pressCount[(int)VirtualButtons.ButtonX], GetXStatus());
-			UpdateStatus(ref buttonStatus[(int)VirtualButtons.ButtonY], ref pressCount[(int)VirtualButtons.ButtonY], GetYStatus());
+			UpdateStatus(ref buttonStatus[(int)VirtualButtons.A], ref pressCount[(int)VirtualButtons.A], GetAStatus());
+			UpdateStatus(ref buttonStatus[(int)VirtualButtons.B], ref pressCount[(int)VirtualButtons.B], GetBStatus());
+			UpdateStatus(ref buttonStatus[(int)VirtualButtons.X], ref pressCount[(int)VirtualButtons.X], GetXStatus());
+			UpdateStatus(ref buttonStatus[(int)VirtualButtons.Y], ref pressCount[(int)VirtualButtons.Y], GetYStatus());
 			UpdateStatus(ref buttonStatus[(int)VirtualButtons.Start], ref pressCount[(int)VirtualButtons.Start], GetStartStatus());
 			UpdateTouch();
 		}

@@ -5,12 +5,10 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using Sce.PlayStation.Core;
-using Sce.PlayStation.Core.Imaging;
 using Sce.PlayStation.Core.Audio;
 
 using Debug = System.Diagnostics.Debug;

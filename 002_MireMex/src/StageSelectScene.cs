@@ -130,7 +130,7 @@ namespace MireMex
 
 			// サムネイル位置
 			thumbPosition1 = new Vector2(AppData.Instance.ScreenSize.X, AppData.Instance.ScreenSize.Y) * 0.5f;
-			thumbPosition1 += AppData.Instance.ThumbMargin;
+			thumbPosition1 += AppData.Instance.ThumbMargin.ToVector2();
 			thumbPosition2 = thumbPosition1;
 
 			amount = 1;
@@ -237,7 +237,7 @@ namespace MireMex
 				RenderTarget2D thumbnail = thumbnailList[0];
 				thumbPosition2 = thumbPosition1;
 				thumbPosition1 = centerPosition + new Vector2(-(currentIndex * thumbnail.Width) * marginScale, 0);
-				thumbPosition1 += AppData.Instance.ThumbMargin;
+				thumbPosition1 += AppData.Instance.ThumbMargin.ToVector2();
 				amount = 1;
 				RefreshArrows();
 				RefreshRecord();

@@ -2,9 +2,7 @@ using System;
 using MireMex.Sprites;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using PlatinumLibrary.Utility;
 using Sce.PlayStation.Core.Services;
-using Sce.PlayStation.Core.Environment;
 
 namespace MireMex
 {
