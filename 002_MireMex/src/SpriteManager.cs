@@ -34,6 +34,7 @@ public class SpriteManager
 		foreach (var sprite in list) {
 			sprite.Update(gameTime);
 		}
+		list.RemoveAll(disposeSpriteMatch);
 	}
 
 	public static void Draw(GameTime gameTime, SpriteBatch spriteBatch)
