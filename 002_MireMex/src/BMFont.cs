@@ -137,6 +137,13 @@ namespace MireMex
 					continue;
 				}
 
+				int kerning = 0;
+				if (font.Kernings != null)
+				{
+					kerning = font.Kernings.GetKerning(prevFontChar, c);
+				}
+				offset.X += kerning;
+
 				Vector2 charOffset = new Vector2(c.XOffset, c.YOffset);
 				Rectangle srcRect	= new Rectangle(c.X, c.Y, c.Width, c.Height);
 
@@ -147,12 +154,7 @@ namespace MireMex
 					spriteBatch.Draw(textures[c.Page], dstRect, srcRect, color);
 				}
 
-				int kerning = 0;
-				if (font.Kernings != null)
-				{
-					kerning = font.Kernings.GetKerning(prevFontChar, c);
-				}
-				offset.X += c.XAdvance + kerning;
+				offset.X += c.XAdvance;
 				prevFontChar = c;
 			}
 		}
@@ -183,16 +185,18 @@ namespace MireMex
 					continue;
 				}
 
-				Vector2 charOffset = new Vector2(c.XOffset, c.YOffset);
-				Rectangle srcRect	= new Rectangle(c.X, c.Y, c.Width, c.Height);
-
-				r.X = Math.Max(r.X, (offset + charOffset).X + srcRect.Width);
 				int kerning = 0;
 				if (font.Kernings != null)
 				{
 					kerning = font.Kernings.GetKerning(prevFontChar, c);
 				}
-				offset.X += c.XAdvance + kerning;
+				offset.X += kerning;
+
+				Vector2 charOffset = new Vector2(c.XOffset, c.YOffset);
+				Rectangle srcRect	= new Rectangle(c.X, c.Y, c.Width, c.Height);
+
+				r.X = Math.Max(r.X, (offset + charOffset).X + srcRect.Width);
+				offset.X += c.XAdvance;
 				prevFontChar = c;
 			}
 			return r;

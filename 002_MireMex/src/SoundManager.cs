@@ -82,6 +82,7 @@ namespace MireMex
 			// もし立っていたら下げる
 			bgm = null;
 			bgmPlayer = null;
+			currentBGM = null;
 
 			// 現在のところは事前にすべてのSEをこっちに詰める
 			soundList = new Dictionary<string, Sound>();
