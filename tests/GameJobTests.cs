@@ -157,5 +157,155 @@ namespace MireMex.Tests
                 run.WaitFor<MainScene>();
             }
         }
+    
+        [Fact]
+        public void AStageIsPlayedToItsDoorOrToAMissAndTheBestRecordIsSaved()
+        {
+            GameRun.WriteSave(save => save.ComicViewList.Add("Area1Opening"));
+            using (var run = new GameRun(true))
+            {
+                BootToTitle(run);
+                run.Press("x");
+                run.WaitFor<AreaSelectScene>();
+                run.Press("x");
+                run.WaitFor<StageSelectScene>();
+                run.Press("x");
+                run.WaitFor<MainScene>(s => s.StageNumber == 0);
+                GameRun.Xdotool("keydown Right");
+                var result = run.WaitFor<ResultScene>();
+                GameRun.Xdotool("keyup Right");
+                Assert.Equal(0, result.StageNumber);
+                Assert.True((bool)typeof(ResultScene).GetMethod("IsNewRecord", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(result, null));
+                SaveData.Initialize(SaveData.FileName);
+                Assert.Equal(1, SaveData.Instance.SelectStageMax);
+                Assert.Equal((0, 0), (SaveData.Instance.GetStageBestResult(0).Magic, SaveData.Instance.GetStageBestResult(0).Miss));
+
+                run.Press("x");
+                run.WaitFor<MainScene>(s => s.StageNumber == 1);
+                run.Show(manager => SceneHelper.GetStageScene(manager, 2));
+                GameRun.Xdotool("keydown Right");
+                run.WaitFor<MainScene>(s => s.StageNumber == 2 && SaveData.Instance.CurrentResult.Miss == 1);
+                GameRun.Xdotool("keyup Right");
+            }
+        }
+
+        [Fact]
+        public void ClearingStageTwentyUnboughtLeadsToTheBuyNowScreenAndTheTitle()
+        {
+            GameRun.WriteSave(save => save.SelectStageMax = 19);
+            using (var run = new GameRun(true))
+            {
+                BootToTitle(run);
+                run.Show(manager => new ResultScene(manager, 19, 2));
+                run.WaitFor<ResultScene>();
+                run.Press("x");
+                run.WaitFor<BuyNowScene>(s => GameRun.Field<System.TimeSpan>(s, "sceneUpdateTime").TotalSeconds > 2.5);
+                run.Press("x");
+                run.WaitFor<TitleScene>();
+            }
+        }
+
+        [Fact]
+        public void ClearingStageFiftyPlaysTheEndingThenTheTitleAnnouncesTheGallery()
+        {
+            GameRun.WriteSave(save => { save.IsPurchased = true; save.SelectStageMax = 49; });
+            using (var run = new GameRun(true))
+            {
+                BootToTitle(run);
+                run.Show(manager => new ResultScene(manager, 49, 5));
+                run.WaitFor<ResultScene>();
+                run.Press("x");
+                run.WaitFor<EndingScene>();
+                run.WaitFor<TitleScene>(seconds: 60);
+                Assert.True(SaveData.Instance.IsGalleryDialog);
+                Assert.True(SaveData.Instance.GetComicViewList(ComicDataObject.ComicEndingName));
+            }
+        }
+
+        [Fact]
+        public void HowToShowsATopicsPagesAndGoesBack()
+        {
+            using (var run = new GameRun())
+            {
+                BootToTitle(run);
+                run.Press("Down");
+                run.Press("x");
+                var howTo = run.WaitFor<HowToScene>();
+                run.Press("Down");
+                run.Press("x");
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(1, GameRun.Field<int>(howTo, "howToIndex"));
+                Assert.NotEmpty(GameRun.Field<string>(howTo, "currentText"));
+                Assert.NotEmpty(GameRun.Field<System.Collections.Generic.List<Microsoft.Xna.Framework.Graphics.Texture2D>>(howTo, "frameTextures"));
+                run.Press("x");
+                run.Press("x");
+                Assert.Equal(1, GameRun.Field<int>(howTo, "pageIndex"));
+                run.Press("z");
+                run.WaitFor<HowToScene>(s => GameRun.Field<float>(s, "phaseAmount") == 0);
+                run.Press("z");
+                run.WaitFor<TitleScene>();
+            }
+        }
+
+        [Fact]
+        public void CreditsTypeOutTheirPagesAndReturnToTheTitle()
+        {
+            using (var run = new GameRun())
+            {
+                BootToTitle(run);
+                run.Press("Down");
+                run.Press("Down");
+                run.Press("x");
+                var credit = run.WaitFor<CreditScene>(s => GameRun.Field<string[]>(s, "currentMessages")[0].Length > 2);
+                run.Press("z");
+                run.WaitFor<TitleScene>();
+            }
+        }
+
+        [Fact]
+        public void GalleryPlaysAViewedComicAndComesBackButNotAnUnviewedOne()
+        {
+            GameRun.WriteSave(save => { save.IsPurchased = true; save.SelectStageMax = 50; save.ComicViewList.Add("Area1Opening"); });
+            using (var run = new GameRun(true))
+            {
+                BootToTitle(run);
+                run.Press("Up");
+                run.Press("x");
+                var gallery = run.WaitFor<GalleryModeScene>();
+                run.Press("Down");
+                run.Press("x");
+                Assert.Same(gallery, run.Scene);
+                Assert.False(gallery.IsFadeEnabled);
+                run.Press("Up");
+                run.Press("x");
+                run.WaitFor<ComicPlayScene>();
+                run.WaitFor<GalleryModeScene>(s => s != gallery);
+            }
+        }
+
+        [Fact]
+        public void AFailedSaveShowsItsMessageAndBMakesAFreshSave()
+        {
+            GameRun.WriteSave(save => save.IsGalleryDialog = true);
+            using (var run = new GameRun(true))
+            {
+                BootToTitle(run);
+                File.Delete(SaveData.FileName);
+                Directory.CreateDirectory(SaveData.FileName);
+                try
+                {
+                    run.Press("x");
+                    Assert.True(SaveErrorManager.SaveFailed);
+                }
+                finally
+                {
+                    Directory.Delete(SaveData.FileName);
+                }
+                run.Press("x");
+                Assert.False(SaveErrorManager.SaveFailed);
+                SaveData.Initialize(SaveData.FileName);
+                Assert.False(SaveData.Instance.IsGalleryDialog);
+            }
+        }
     }
 }

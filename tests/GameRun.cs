@@ -168,6 +168,19 @@ namespace MireMex.Tests
             Xdotool("mousemove 5 5");
         }
 
+        /// <summary>
+        /// Sets a scene of the game's own on the game's thread, where a test starts from a point
+        /// that keys can't reach quickly.
+        /// </summary>
+        public void Show(Func<SceneManager, SceneBase> makeScene)
+        {
+            OnUIThread(() =>
+            {
+                var manager = (SceneManager)SceneManagerField.GetValue(game);
+                manager.ChangeScene(makeScene(manager));
+            });
+        }
+
         public SceneBase Scene
         {
             get { return (SceneBase)NowSceneField.GetValue(SceneManagerField.GetValue(game)); }
