@@ -9,7 +9,8 @@ namespace MireMex.Tests
     /// <summary>
     /// The rules of play on the shipped stage maps: MapManager and PlayerObject called frame by frame in
     /// MainScene's order (Update, then UpdatePlayer), with buttons set where InputManager keeps them.
-    /// The rules need no GraphicsDevice: only drawing does.
+    /// The rules need no GraphicsDevice: only drawing does. They run between two frames of the game
+    /// that GameRun keeps running, whose InputManager and singletons they share.
     /// </summary>
     public class MapRuleTests
     {
@@ -96,63 +97,72 @@ namespace MireMex.Tests
         [Fact]
         public void PlainStageLandsOnTheGroundAndEndsAtTheDoor()
         {
-            Load("plain.fmf");
-            Until(() => player.IsGround);
-            Assert.True(player.IsGround, "never landed");
-            Assert.Equal(11 * 40 - AppData.Instance.PlayerSize.Y, player.Position.Y);
+            GameRun.OnUIThread(() =>
+            {
+                Load("plain.fmf");
+                Until(() => player.IsGround);
+                Assert.True(player.IsGround, "never landed");
+                Assert.Equal(11 * 40 - AppData.Instance.PlayerSize.Y, player.Position.Y);
 
-            Until(() => false, VirtualButtons.Right);
-            Assert.Equal((MainScene.StageStatus.Goal, PlayerObject.AnimeStatus.Goal, 21), (status, player.animeStatus, Column));
+                Until(() => false, VirtualButtons.Right);
+                Assert.Equal((MainScene.StageStatus.Goal, PlayerObject.AnimeStatus.Goal, 21), (status, player.animeStatus, Column));
+            });
         }
 
         [Fact]
         public void ANeedleAndAFallAreMisses()
         {
-            Load("needles.fmf");
-            Until(() => false, VirtualButtons.Right);
-            // The first needle, at column 6, long before the pit.
-            Assert.Equal((MainScene.StageStatus.Miss, PlayerObject.AnimeStatus.Miss, 6), (status, player.animeStatus, Column));
+            GameRun.OnUIThread(() =>
+            {
+                Load("needles.fmf");
+                Until(() => false, VirtualButtons.Right);
+                // The first needle, at column 6, long before the pit.
+                Assert.Equal((MainScene.StageStatus.Miss, PlayerObject.AnimeStatus.Miss, 6), (status, player.animeStatus, Column));
 
-            Load("mirror_side.fmf");
-            Until(() => false, VirtualButtons.Right);
-            // Into the pit of the uncast map, which holds no needle: only the fall can end it.
-            Assert.Equal(MainScene.StageStatus.Miss, status);
-            Assert.InRange(Column, 10, 13);
+                Load("mirror_side.fmf");
+                Until(() => false, VirtualButtons.Right);
+                // Into the pit of the uncast map, which holds no needle: only the fall can end it.
+                Assert.Equal(MainScene.StageStatus.Miss, status);
+                Assert.InRange(Column, 10, 13);
+            });
         }
 
         [Fact]
         public void ACastAWarpAndASwitchChangeTheMap()
         {
-            // Facing left at column 7, a side cast mirrors the blocks at columns 3 and 4 over the pit.
-            Load("mirror_side.fmf");
-            Until(() => CentreX >= 300, VirtualButtons.Right);
-            Step(VirtualButtons.Left);
-            Until(() => player.IsGround && player.animeStatus == PlayerObject.AnimeStatus.Stand);
-            Step(VirtualButtons.X);
-            Until(() => player.animeStatus == PlayerObject.AnimeStatus.Stand);
-            var mirrors = map.GetGroundEnumrator().Where(c => c.Type == BlockType.MirrorBlock).Select(c => (c.PositionIndex.X, c.PositionIndex.Y, c.Damage));
-            Assert.Equal(new[] { (10, 11, 1), (11, 11, 1) }, mirrors.OrderBy(c => c.X));
+            GameRun.OnUIThread(() =>
+            {
+                // Facing left at column 7, a side cast mirrors the blocks at columns 3 and 4 over the pit.
+                Load("mirror_side.fmf");
+                Until(() => CentreX >= 300, VirtualButtons.Right);
+                Step(VirtualButtons.Left);
+                Until(() => player.IsGround && player.animeStatus == PlayerObject.AnimeStatus.Stand);
+                Step(VirtualButtons.X);
+                Until(() => player.animeStatus == PlayerObject.AnimeStatus.Stand);
+                var mirrors = map.GetGroundEnumrator().Where(c => c.Type == BlockType.MirrorBlock).Select(c => (c.PositionIndex.X, c.PositionIndex.Y, c.Damage));
+                Assert.Equal(new[] { (10, 11, 1), (11, 11, 1) }, mirrors.OrderBy(c => c.X));
 
-            // Down in the first warp door at column 7 moves the player to the top of the second, at
-            // (640, 120), from where the warp's hop lifts it a little in the same frame.
-            Load("warp.fmf");
-            Until(() => CentreX >= 300, VirtualButtons.Right);
-            Until(() => player.IsGround && player.animeStatus == PlayerObject.AnimeStatus.Stand);
-            Step(VirtualButtons.Down);
-            Assert.Equal(640, player.Position.X);
-            Assert.InRange(player.Position.Y, 110, 120);
+                // Down in the first warp door at column 7 moves the player to the top of the second, at
+                // (640, 120), from where the warp's hop lifts it a little in the same frame.
+                Load("warp.fmf");
+                Until(() => CentreX >= 300, VirtualButtons.Right);
+                Until(() => player.IsGround && player.animeStatus == PlayerObject.AnimeStatus.Stand);
+                Step(VirtualButtons.Down);
+                Assert.Equal(640, player.Position.X);
+                Assert.InRange(player.Position.Y, 110, 120);
 
-            // The Switch layer is hidden until the player passes the switch at column 5; then it
-            // shows, and the player walks on its blocks over the pit (columns 9 to 16).
-            Load("switch.fmf");
-            var switchLayer = map.GetGroundEnumrator().Where(c => stageMap.Layer[c.LayerID].Name == "Switch").ToList();
-            Assert.Equal(8, switchLayer.Count);
-            Until(() => Column == 4, VirtualButtons.Right);
-            Assert.DoesNotContain(switchLayer, c => c.IsVisible);
-            Until(() => Column == 6, VirtualButtons.Right);
-            Assert.All(switchLayer, c => Assert.True(c.IsVisible));
-            Until(() => Column == 12, VirtualButtons.Right);
-            Assert.Equal((MainScene.StageStatus.Playing, true, 12), (status, player.IsGround, Column));
+                // The Switch layer is hidden until the player passes the switch at column 5; then it
+                // shows, and the player walks on its blocks over the pit (columns 9 to 16).
+                Load("switch.fmf");
+                var switchLayer = map.GetGroundEnumrator().Where(c => stageMap.Layer[c.LayerID].Name == "Switch").ToList();
+                Assert.Equal(8, switchLayer.Count);
+                Until(() => Column == 4, VirtualButtons.Right);
+                Assert.DoesNotContain(switchLayer, c => c.IsVisible);
+                Until(() => Column == 6, VirtualButtons.Right);
+                Assert.All(switchLayer, c => Assert.True(c.IsVisible));
+                Until(() => Column == 12, VirtualButtons.Right);
+                Assert.Equal((MainScene.StageStatus.Playing, true, 12), (status, player.IsGround, Column));
+            });
         }
     }
 }
