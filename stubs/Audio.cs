@@ -14,7 +14,7 @@ namespace Sce.PlayStation.Core.Audio
         Playing,
     }
 
-    public class Sound : IDisposable
+    public class Sound
     {
         double duration;
 
@@ -30,10 +30,6 @@ namespace Sce.PlayStation.Core.Audio
         public SoundPlayer CreatePlayer()
         {
             return new SoundPlayer(this.duration);
-        }
-
-        public void Dispose()
-        {
         }
 
         /// <summary>
@@ -60,7 +56,7 @@ namespace Sce.PlayStation.Core.Audio
         }
     }
 
-    public class SoundPlayer : IDisposable
+    public class SoundPlayer
     {
         public SoundPlayer(double duration)
         {
@@ -72,21 +68,12 @@ namespace Sce.PlayStation.Core.Audio
 
         public float Volume { get; set; }
 
-        public bool IsPlaying { get; private set; }
-
         public void Play()
         {
-            this.IsPlaying = true;
         }
 
         public void Stop()
         {
-            this.IsPlaying = false;
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
     }
 

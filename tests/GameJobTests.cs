@@ -31,6 +31,8 @@ namespace MireMex.Tests
                 Assert.Equal(AppData.Instance.StageAssets.Count, SaveData.Instance.StageBestData.Count);
                 run.Press("Return");
                 run.WaitFor<TitleScene>();
+                var music = (Sce.PlayStation.Core.Audio.BgmPlayer)typeof(SoundManager).GetField("bgmPlayer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(SoundManager.Instance);
+                Assert.Equal((true, Sce.PlayStation.Core.Audio.BgmStatus.Playing), (music.Loop, music.Status));
             }
         }
 
