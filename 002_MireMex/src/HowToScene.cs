@@ -143,7 +143,7 @@ namespace MireMex {
 			}
 			if ( InputManager.GetStatus( VirtualButtons.B ) == InputState.Push ) {
 				if ( phase == Phase.Index ) {
-					var sender = uiManager.GetUIPartObject( "OnTouchList_Ok" );
+					var sender = uiManager.GetUIPartObject( "List_Ok" );
 					OnTouchList_Ok( sender, TouchPoint.Push );
 				} else {
 					UpdateNextPage();
