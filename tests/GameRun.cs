@@ -251,8 +251,12 @@ namespace MireMex.Tests
             }
         }
 
+        /// <summary>
+        /// Lets go of a key a test held, should it have stopped before letting go.
+        /// </summary>
         public void Dispose()
         {
+            Xdotool("keyup Right");
         }
     }
 }

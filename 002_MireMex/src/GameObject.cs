@@ -30,14 +30,6 @@ namespace MireMex
 
         public virtual void UnloadContent()
         {
-            if (this.textureList != null)
-            {
-                foreach (var texture in this.textureList.Values)
-                {
-                    Helper.DisposeTexture(texture);
-                }
-                this.textureList.Clear();
-            }
         }
 
         public virtual void Update()
