@@ -50,7 +50,7 @@ namespace MireMex.Tests
             }
             using (var run = new GameRun(true))
             {
-                var boot = run.WaitFor<BootScene>(s => GameRun.Field<bool>(s, "autoLoadFailed"));
+                run.WaitFor<BootScene>(s => GameRun.Field<bool>(s, "autoLoadFailed"));
                 run.Press("x");
                 run.WaitFor<BootScene>(s => GameRun.Field<bool>(s, "saveInitializeComplete") && GameRun.Field<short>(s, "initializeCount") > 120);
                 SaveData.Initialize(SaveData.FileName);
