@@ -56,7 +56,7 @@ namespace MireMex.Tests
             File.WriteAllText(path,
                 "<map width=\"3\" height=\"2\" chipwidth=\"40\" chipheight=\"40\" bitcount=\"16\">\n" +
                 "<parts index=\"1\" source=\"area1.bmp\" width=\"400\" height=\"40\"/>\n" +
-                "<layer index=\"1\" name=\"Game\" partsindex=\"1\" visible=\"true\"><data>\n1,2,3\n\n4,5,66\n</data></layer>\n" +
+                "<layer index=\"1\" name=\"Game\" partsindex=\"1\" visible=\"true\"><data>\n    1,2,3,\n\n    4,5,66,\n  </data></layer>\n" +
                 "<layer index=\"2\" name=\"Player\" visible=\"false\"><data>0,0,1</data></layer>\n</map>");
             var map = Map.Load(path);
             Assert.Equal((3, 2, 40, 40), (map.Width, map.Height, map.ChipWidth, map.ChipHeight));

@@ -47,7 +47,7 @@ namespace Platinum
                 string line = "";
                 while ((line = reader.ReadLine()) != null)
                 {
-                    string[] tokens = line.Split(new char[] { ',' });
+                    string[] tokens = line.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                     if (string.IsNullOrEmpty(line) || tokens.Length == 0) continue;
                     var row = tokens.Select(s => Convert.ToInt32(s)).ToList();
                     Loaded.Add(row);
