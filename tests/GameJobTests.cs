@@ -127,6 +127,22 @@ namespace MireMex.Tests
                 var stages = run.WaitFor<StageSelectScene>();
                 Assert.Equal(2, GameRun.Field<int>(stages, "areaNumber"));
             }
+
+            // Five areas without a miss open the sixth, which a touch on its panel enters.
+            GameRun.WriteSave(save => { save.IsPurchased = true; save.SelectStageMax = 59; save.StageBestData.Take(50).ToList().ForEach(s => s.Miss = 0); });
+            using (var run = new GameRun(true))
+            {
+                BootToTitle(run);
+                run.Press("x");
+                var area = run.WaitFor<AreaSelectScene>();
+                for (int i = 0; i < 5; i++)
+                {
+                    run.Press("Right");
+                }
+                var sixth = GameRun.Field<UIManager>(area, "uiManager").GetUIPartObject("AreaSelect6").GetRectangle();
+                run.Click(sixth.Center.X, sixth.Center.Y);
+                Assert.Equal(6, GameRun.Field<int>(run.WaitFor<StageSelectScene>(), "areaNumber"));
+            }
         }
 
         [Fact]
@@ -215,7 +231,7 @@ namespace MireMex.Tests
             {
                 BootToTitle(run);
                 run.Show(manager => new ResultScene(manager, 49, 5));
-                run.WaitFor<ResultScene>();
+                run.WaitFor<ResultScene>(s => GameRun.Field<System.TimeSpan>(s, "sceneUpdateTime").TotalSeconds > 2.5);
                 run.Press("x");
                 run.WaitFor<EndingScene>();
                 run.WaitFor<TitleScene>(seconds: 60);
@@ -288,6 +304,26 @@ namespace MireMex.Tests
         [Fact]
         public void AFailedSaveShowsItsMessageAndBMakesAFreshSave()
         {
+            GameRun.WriteSave(save => { save.IsGalleryDialog = true; save.SelectStageMax = 12; });
+            using (var run = new GameRun(true))
+            {
+                BootToTitle(run);
+                File.Delete(SaveData.FileName);
+                Directory.CreateDirectory(SaveData.FileName);
+                try
+                {
+                    // The push that closes the notice leaves the progress alone until message 5 is answered.
+                    run.Press("x");
+                    Assert.Equal((true, 12), (SaveErrorManager.SaveFailed, SaveData.Instance.SelectStageMax));
+                    // A fresh save that can't be written either is message 4, not message 3.
+                    run.Press("x");
+                    Assert.Equal((true, false), (SaveErrorManager.SaveInitializeFalied, SaveErrorManager.SaveInitializeComplete));
+                }
+                finally
+                {
+                    Directory.Delete(SaveData.FileName);
+                }
+            }
             GameRun.WriteSave(save => save.IsGalleryDialog = true);
             using (var run = new GameRun(true))
             {
@@ -304,7 +340,7 @@ namespace MireMex.Tests
                     Directory.Delete(SaveData.FileName);
                 }
                 run.Press("x");
-                Assert.False(SaveErrorManager.SaveFailed);
+                Assert.Equal((false, true), (SaveErrorManager.SaveFailed, SaveErrorManager.SaveInitializeComplete));
                 SaveData.Initialize(SaveData.FileName);
                 Assert.False(SaveData.Instance.IsGalleryDialog);
             }

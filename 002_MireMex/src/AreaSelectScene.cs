@@ -92,13 +92,6 @@ namespace MireMex
 			this.uiManager.AddTouchEvent("Left", this.OnTouchPrevPage);
 			this.uiManager.AddTouchEvent("Right", this.OnTouchNextPage);
 
-			// AreaPanel
-			for (int i = 0; i < this.GetAreaIndexMax(); ++i)
-			{
-				string touchKey = string.Format("AreaSelect{0}", i + 1);
-				this.uiManager.AddTouchEvent(touchKey, this.OnTouchArea);
-			}
-
 			this.pageUIParts = new UIPartObject[][]
 			{
 				new UIPartObject[] 
@@ -147,6 +140,13 @@ namespace MireMex
 				this.areaNoMissStatus[i] = missTotal == 0;
 			}
 			this.areaSpecial = this.areaNoMissStatus.Count(x => x) >= 5;
+
+			// AreaPanel
+			for (int i = 0; i < this.GetAreaIndexMax(); ++i)
+			{
+				string touchKey = string.Format("AreaSelect{0}", i + 1);
+				this.uiManager.AddTouchEvent(touchKey, this.OnTouchArea);
+			}
 
 			this.uiManager.GetUIPartObject("Trial").IsVisible = !SaveData.Instance.IsPurchased;
 

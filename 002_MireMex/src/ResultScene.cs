@@ -152,8 +152,9 @@ namespace MireMex
             // クリア後デモに来た場合はB/STARTで決定にする
             if (IsNextDemoJump())
             {
-                if ((InputManager.GetStatus(VirtualButtons.B) == InputState.Push) ||
-                    (InputManager.GetStatus(VirtualButtons.Start) == InputState.Push))
+                if (sceneUpdateTime.TotalSeconds >= inputDisableTime &&
+                    ((InputManager.GetStatus(VirtualButtons.B) == InputState.Push) ||
+                    (InputManager.GetStatus(VirtualButtons.Start) == InputState.Push)))
                 {
                     OnTouchNext_TurnOn(null, TouchPoint.Push);
                 }

@@ -221,7 +221,7 @@ namespace MireMex
 
         /// <summary>
         /// Resets progress to defaults and writes them. A failed write is caught inside SaveXML and
-        /// only sets its flag, so a false result here comes from building the defaults.
+        /// only sets its flag, which this reads to give a false result.
         /// </summary>
         public static bool DataInitialize(string filename)
         {
@@ -229,7 +229,7 @@ namespace MireMex
             {
                 CreateInitialSaveData();
                 Instance.SaveXML( filename);
-                return true;
+                return !SaveErrorManager.SaveFailed;
             }
             catch (Exception)
             {

@@ -17,8 +17,8 @@ namespace MireMex
 
         public static void Update()
         {
-            OnUpdateSaveFailed();
             OnUpdateSaveInitializeComplete();
+            OnUpdateSaveFailed();
         }
 
         public static void OnUpdateSaveFailed()

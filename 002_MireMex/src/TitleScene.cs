@@ -83,6 +83,9 @@ namespace MireMex
 
 		public override void Update(GameTime gameTime)
 		{
+			// セーブエラーチェック(遷移用)
+			SaveErrorManager.Update();
+
 			// 購入ダイアログ進行中はタイトルの更新を行わない
 			if (inAppPurchaseManager != null) {
 				if (inAppPurchaseManager.IsDialogActive == true) {
@@ -104,9 +107,6 @@ namespace MireMex
 					this.CreateKiraSprite();
 				}
 			}
-
-			// セーブエラーチェック(遷移用)
-			SaveErrorManager.Update();
 		}
 
 		private void HandleInput()
