@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MireMex.Tests
 {
-    /// <summary>Job 17: TextBasic's key:value lines read back into the dictionaries written.</summary>
+    /// <summary>Job 17: TextBasic's key:value lines read back into the dictionaries written; a failed read or write throws.</summary>
     public class TextBasicTests
     {
         [Fact]
@@ -23,20 +23,23 @@ namespace MireMex.Tests
                 {
                     new Dictionary<string, string> { { "stage", "12" }, { "magic", "3" }, { "miss", "0" } },
                     new Dictionary<string, string> { { "name", "Area1 Opening" } },
+                    new Dictionary<string, string>(), new Dictionary<string, string> { { "clock", "12:30" } },
                 };
                 // Overwrites the longer file written before.
                 TextBasic.WriteData(path, rows);
 
-                Assert.Equal(new[] { "stage:12,magic:3,miss:0", "name:Area1 Opening" }, File.ReadAllLines(path));
+                Assert.Equal(new[] { "stage:12,magic:3,miss:0", "name:Area1 Opening", "", "clock:12:30" }, File.ReadAllLines(path));
                 Assert.Equal(rows, TextBasic.LoadText(path).Data);
             }
             finally { Directory.Delete(dir, true); }
         }
 
         [Fact]
-        public void MissingFileStillThrows()
+        public void MissingFileOrFolderThrows()
         {
             Assert.Throws<FileNotFoundException>(() => TextBasic.LoadText(Path.Combine(Path.GetTempPath(), "h_text_none.txt")));
+            Assert.Throws<DirectoryNotFoundException>(() => TextBasic.WriteData(Path.Combine(Path.GetTempPath(), "h_text_none", "data.txt"),
+                new List<Dictionary<string, string>> { new Dictionary<string, string> { { "a", "1" } } }));
         }
     }
 }

@@ -68,26 +68,26 @@ namespace MireMex
             }
             try
             {
-                // An IOException is swallowed, which leaves the file unwritten with no report to
-                // the caller.
+                // An IOException is passed on, so the caller knows the file was not written.
                 File.WriteAllLines(fileName, put);
             }
             catch (IOException)
             {
+                throw;
             }
         }
 
         static private Dictionary<string,string> LoadDictionary(string str)
         {
             Dictionary<string, string> text = new Dictionary<string, string>();
-            string[] data = str.Split(new char[] { ',' });
+            string[] data = str.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             string[] word;
             foreach (string dt in data)
             {
-                // Only the text between the first and second colon becomes the value, so k:1:2
-                // stores 1. A piece with no colon, including an empty line, throws
+                // The text after the first colon becomes the value, so k:1:2 stores 1:2. An empty
+                // line is an empty dictionary. A piece with no colon throws
                 // IndexOutOfRangeException, and a repeated key throws from Add.
-                word = dt.Split(new char[]{':'});
+                word = dt.Split(new char[]{':'}, 2);
                 text.Add(word[0] , word[1]);
             }
             return text;
