@@ -164,7 +164,7 @@ namespace MireMex
 
 		private static BMFontInfo ReadInfoBlock(BinaryReader reader)
 		{
-			ushort blockFontSize = reader.ReadUInt16();
+			short blockFontSize = reader.ReadInt16();
 			// Font の設定同士を +、& で連結したもの
 			byte numBits = reader.ReadByte();
 			reader.ReadByte();

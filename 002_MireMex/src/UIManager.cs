@@ -130,7 +130,7 @@ namespace MireMex {
 					for (int i = uiObjectList.Count - 1; i >= 0; --i) {
 						var uiObj = uiObjectList[i];
 						if (uiObj.IsVisible && uiObj.Intersects(touch.Position.ToPoint()) && uiObj.OnTouchEvent(touch)) {
-							return;
+							break;
 						}
 					}
 				}

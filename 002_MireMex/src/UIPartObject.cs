@@ -87,6 +87,9 @@ namespace MireMex {
 
 		void OnCompletedRead(System.IAsyncResult result)
 		{
+			using (var stream = (FileStream)result.AsyncState) {
+				stream.EndRead(result);
+			}
 			IsLoadComplete = true;
 		}
 
