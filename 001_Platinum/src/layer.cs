@@ -40,7 +40,7 @@ namespace Platinum
         /// <summary>表示データを解析します。</summary>
         public void Parse()
         {
-            var Loaded = new List<List<int>>();
+            var loaded = new List<List<int>>();
 
             using (var reader = new StringReader(DataString))
             {
@@ -50,10 +50,10 @@ namespace Platinum
                     string[] tokens = line.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                     if (string.IsNullOrEmpty(line) || tokens.Length == 0) continue;
                     var row = tokens.Select(s => Convert.ToInt32(s)).ToList();
-                    Loaded.Add(row);
+                    loaded.Add(row);
                 }
             }
-            Data = Loaded;
+            Data = loaded;
         }
         public override string ToString()
         {

@@ -89,36 +89,36 @@ namespace Platinum
             Map loaded = new Map();
             using (var reader = new BinaryReader(File.OpenRead(filename)))
             {
-                uint mfd = reader.ReadUInt32();
-                if (mfd != 0x5F464D46) throw new FileLoadException("FMFファイルではありません");
-                int linenum = reader.ReadInt32();
-                int rownum = reader.ReadInt32();
-                int layernum = reader.ReadInt32();
-                byte chipsliceH = reader.ReadByte();
-                byte chipsliceV = reader.ReadByte();
-                byte layerlength = reader.ReadByte();
-                byte bitch = reader.ReadByte();
+                uint identifier = reader.ReadUInt32();
+                if (identifier != 0x5F464D46) throw new FileLoadException("FMFファイルではありません");
+                int dataSize = reader.ReadInt32();
+                int width = reader.ReadInt32();
+                int height = reader.ReadInt32();
+                byte chipWidth = reader.ReadByte();
+                byte chipHeight = reader.ReadByte();
+                byte layerCount = reader.ReadByte();
+                byte bitCount = reader.ReadByte();
                 var list = new List<Layer>();
-                for (int layer = 0; layer < layerlength; layer++)
+                for (int layer = 0; layer < layerCount; layer++)
                 {
                     var layerdata = new List<List<int>>();
-                    for (int col = 0; col < layernum; col++)
+                    for (int y = 0; y < height; y++)
                     {
-                        var rows = new List<int>();
-                        for (int row = 0; row < rownum; row++)
+                        var row = new List<int>();
+                        for (int x = 0; x < width; x++)
                         {
-                            int data = bitch == 8 ? (int)reader.ReadByte() : (int)reader.ReadInt16();
-                            rows.Add(data);
+                            int data = bitCount == 8 ? reader.ReadByte() : reader.ReadInt16();
+                            row.Add(data);
                         }
-                        layerdata.Add(rows);
+                        layerdata.Add(row);
                     }
                     list.Add(new Layer { Index = layer + 1, Data = layerdata, Visible = true });
                 }
-                loaded.Width = rownum;
-                loaded.Height = layernum;
-                loaded.ChipWidth = chipsliceH;
-                loaded.ChipHeight = chipsliceV;
-                loaded.BitCount = bitch;
+                loaded.Width = width;
+                loaded.Height = height;
+                loaded.ChipWidth = chipWidth;
+                loaded.ChipHeight = chipHeight;
+                loaded.BitCount = bitCount;
                 loaded.Layer = list;
             }
             return loaded;
