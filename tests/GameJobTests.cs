@@ -317,7 +317,7 @@ namespace MireMex.Tests
                     Assert.Equal((true, 12), (SaveErrorManager.SaveFailed, SaveData.Instance.SelectStageMax));
                     // A fresh save that can't be written either is message 4, not message 3.
                     run.Press("x");
-                    Assert.Equal((true, false), (SaveErrorManager.SaveInitializeFalied, SaveErrorManager.SaveInitializeComplete));
+                    Assert.Equal((true, false), (SaveErrorManager.SaveInitializeFailed, SaveErrorManager.SaveInitializeComplete));
                 }
                 finally
                 {

@@ -161,7 +161,7 @@ namespace MireMex.Tests
                 SaveErrorManager.SaveFailed = false;
                 SaveErrorManager.SaveInitializeComplete = false;
                 SaveErrorManager.SaveInitializeCancel = false;
-                SaveErrorManager.SaveInitializeFalied = false;
+                SaveErrorManager.SaveInitializeFailed = false;
                 var manager = (SceneManager)SceneManagerField.GetValue(game);
                 manager.ChangeScene(new BootScene(manager));
             });

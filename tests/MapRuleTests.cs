@@ -65,12 +65,12 @@ namespace MireMex.Tests
                 map.WarpEffectUpdate(player);
                 if (map.GetGoalHitStatus(player))
                 {
-                    player.ChangeAnimesionStatus(PlayerObject.AnimeStatus.Goal, false);
+                    player.ChangeAnimationStatus(PlayerObject.AnimeStatus.Goal, false);
                     status = MainScene.StageStatus.Goal;
                 }
-                else if (scene.GetPlayerDeadStatus() || map.GetNeedleHitStatus(player) || map.GetMirrorNeeleHitStatus(player) || map.GetActionNeedleHitStatus(player))
+                else if (scene.GetPlayerDeadStatus() || map.GetNeedleHitStatus(player) || map.GetMirrorNeedleHitStatus(player) || map.GetActionNeedleHitStatus(player))
                 {
-                    player.ChangeAnimesionStatus(PlayerObject.AnimeStatus.Miss, false);
+                    player.ChangeAnimationStatus(PlayerObject.AnimeStatus.Miss, false);
                     status = MainScene.StageStatus.Miss;
                 }
             }
@@ -139,7 +139,7 @@ namespace MireMex.Tests
                 Until(() => player.IsGround && player.animeStatus == PlayerObject.AnimeStatus.Stand);
                 Step(VirtualButtons.X);
                 Until(() => player.animeStatus == PlayerObject.AnimeStatus.Stand);
-                var mirrors = map.GetGroundEnumrator().Where(c => c.Type == BlockType.MirrorBlock).Select(c => (c.PositionIndex.X, c.PositionIndex.Y, c.Damage));
+                var mirrors = map.GetGroundEnumerator().Where(c => c.Type == BlockType.MirrorBlock).Select(c => (c.PositionIndex.X, c.PositionIndex.Y, c.Damage));
                 Assert.Equal(new[] { (10, 11, 1), (11, 11, 1) }, mirrors.OrderBy(c => c.X));
 
                 // Down in the first warp door at column 7 moves the player to the top of the second, at
@@ -154,7 +154,7 @@ namespace MireMex.Tests
                 // The Switch layer is hidden until the player passes the switch at column 5; then it
                 // shows, and the player walks on its blocks over the pit (columns 9 to 16).
                 Load("switch.fmf");
-                var switchLayer = map.GetGroundEnumrator().Where(c => stageMap.Layer[c.LayerID].Name == "Switch").ToList();
+                var switchLayer = map.GetGroundEnumerator().Where(c => stageMap.Layer[c.LayerID].Name == "Switch").ToList();
                 Assert.Equal(8, switchLayer.Count);
                 Until(() => Column == 4, VirtualButtons.Right);
                 Assert.DoesNotContain(switchLayer, c => c.IsVisible);

@@ -16,7 +16,7 @@ namespace MireMex
         /// This is the cap for a single stage's shown counts. SaveData clamps to it, so a stage
         /// with no record shows 99 instead of its default 100.
         /// </summary>
-        public const int DisplayResulMaxNumber = 99;
+        public const int DisplayResultMaxNumber = 99;
         /// <summary>
         /// This is the cap for counts summed over several stages.
         /// </summary>

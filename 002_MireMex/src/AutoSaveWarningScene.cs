@@ -19,7 +19,7 @@ namespace MireMex
 
         public const int SaveFailed                     = 5;
 
-        public const int ProdcutBuyCheck                = 6;
+        public const int ProductBuyCheck                = 6;
 
         public const int BuyFailed                      = 7;
 

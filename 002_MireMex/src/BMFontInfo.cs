@@ -80,7 +80,7 @@ namespace MireMex {
 		[XmlElement( "char" )]
 		public System.Collections.Generic.List<BMFontChar> CharList { get; set; }
 		
-		private System.Collections.Generic.Dictionary<int, BMFontChar> Chache = new System.Collections.Generic.Dictionary<int, BMFontChar>();
+		private System.Collections.Generic.Dictionary<int, BMFontChar> Cache = new System.Collections.Generic.Dictionary<int, BMFontChar>();
 
 		public BMFontChars() {
 			CharList = new System.Collections.Generic.List<BMFontChar>();
@@ -88,11 +88,11 @@ namespace MireMex {
 
 		public BMFontChar GetChar( int id ) {
 			// キャッシュされている場合は、キャッシュから検索して返す
-			if ( Chache.ContainsKey( id ) ) {
-				return Chache[id];
+			if ( Cache.ContainsKey( id ) ) {
+				return Cache[id];
 			}
 			var bmfontChar = CharList.FirstOrDefault( x => x.ID == id );
-			Chache.Add( id, bmfontChar );
+			Cache.Add( id, bmfontChar );
 			return bmfontChar;
 		}
 	}
@@ -133,7 +133,7 @@ namespace MireMex {
 		public System.Collections.Generic.List<BMFontKerning> KerningList { get; set; }
 
 		// キャッシュ
-		private System.Collections.Generic.Dictionary<string, int> Chache = new System.Collections.Generic.Dictionary<string, int>();
+		private System.Collections.Generic.Dictionary<string, int> Cache = new System.Collections.Generic.Dictionary<string, int>();
 
 		public BMFontKernings() {
 			KerningList = new System.Collections.Generic.List<BMFontKerning>();
@@ -145,12 +145,12 @@ namespace MireMex {
 			}
 			var key = string.Format( "{0}:{1}", first.ID, second.ID );
 			// キャッシュされている場合は、キャッシュから検索して返す
-			if ( Chache.ContainsKey( key ) ) {
-				return Chache[key];
+			if ( Cache.ContainsKey( key ) ) {
+				return Cache[key];
 			}
 			var bmfontKerning = KerningList.FirstOrDefault( x => x.First == first.ID && x.Second == second.ID );
 			var amount = bmfontKerning != null ? bmfontKerning.Amount : 0;
-			Chache.Add( key, amount );
+			Cache.Add( key, amount );
 			return amount;
 		}
 

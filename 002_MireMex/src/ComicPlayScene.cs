@@ -59,7 +59,7 @@ namespace MireMex
 			if (this.panelSecond >= this.comicData.Parts[this.panelIndex].DisplaySecond ||
 				InputManager.GetStatus(VirtualButtons.B) == InputState.Push ||
 				InputManager.GetStatus(VirtualButtons.Start) == InputState.Push ||
-				InputManager.GetTouchs().Any(x => x.State == InputState.Push))
+				InputManager.GetTouches().Any(x => x.State == InputState.Push))
 			{
 				NextPanel();
 			}

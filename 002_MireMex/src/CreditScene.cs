@@ -78,7 +78,7 @@ namespace MireMex
             scrollSpeed = ScrollSpeed;
 
             GlobalResource.Player.InitializeGame(AppData.Instance.PlayerStartPosition + new Vector2(256, 0));
-            GlobalResource.Player.ChangeAnimesionStatus(PlayerObject.AnimeStatus.Move, true);
+            GlobalResource.Player.ChangeAnimationStatus(PlayerObject.AnimeStatus.Move, true);
 
             // クレジット文字列読み込み
             Messages = Serializer.Load<string[][]>(Helper.GetAppContent("Content/Credit.xml"), false);
@@ -131,7 +131,7 @@ namespace MireMex
                     ++messageIndex;
                     if (messageIndex == Messages.Length - 1)
                     {
-                        GlobalResource.Player.ChangeAnimesionStatus(PlayerObject.AnimeStatus.Goal, true);
+                        GlobalResource.Player.ChangeAnimationStatus(PlayerObject.AnimeStatus.Goal, true);
                         scrollSpeed = 0;
                     }
 

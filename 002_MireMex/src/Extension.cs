@@ -27,7 +27,7 @@ namespace MireMex
         /// <param name="rect2">変化後の座標</param>
         /// <param name="amount">補間の割合</param>
         /// <returns>変化後の座標</returns>
-        public static Rectangle Leap(this Rectangle rect1, Rectangle rect2, float amount)
+        public static Rectangle Lerp(this Rectangle rect1, Rectangle rect2, float amount)
         {
             // Each component is interpolated and then truncated toward zero. For example, X going
             // from 0 to 10 at amount 0.25 gives 2.5, which is stored as 2.

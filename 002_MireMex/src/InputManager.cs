@@ -35,7 +35,7 @@ namespace MireMex {
 		/// 現在のタッチの状態を取得する
 		/// </summary>
 		/// <returns>TouchPointのデータ</returns>
-		public static IEnumerable<TouchPoint> GetTouchs() {
+		public static IEnumerable<TouchPoint> GetTouches() {
 			TouchPoint data;
 			for (int i = 0; i < TouchPointMax; ++i) {
 				var status = (InputState)touchStatus[i];

@@ -260,7 +260,7 @@ namespace MireMex
 			{
 				if (mapManager.GetGoalHitStatus(playerObject))
 				{
-					playerObject.ChangeAnimesionStatus(PlayerObject.AnimeStatus.Goal, false);
+					playerObject.ChangeAnimationStatus(PlayerObject.AnimeStatus.Goal, false);
 					stageStatus = StageStatus.Goal;
 
 					SoundManager.Instance.PlaySE("Content/Sound/SE/clear.wav");
@@ -269,10 +269,10 @@ namespace MireMex
 				{
 					if (GetPlayerDeadStatus() ||
 						mapManager.GetNeedleHitStatus(playerObject) ||
-						mapManager.GetMirrorNeeleHitStatus(playerObject) ||
+						mapManager.GetMirrorNeedleHitStatus(playerObject) ||
 						mapManager.GetActionNeedleHitStatus(playerObject))
 					{
-						playerObject.ChangeAnimesionStatus(PlayerObject.AnimeStatus.Miss, false);
+						playerObject.ChangeAnimationStatus(PlayerObject.AnimeStatus.Miss, false);
 						stageStatus = StageStatus.Miss;
 
 						SoundManager.Instance.PlaySE("Content/Sound/SE/die01.wav");

@@ -635,7 +635,7 @@ namespace MireMex
 
 			Vector2 foot = player.GetFootPosition();
 
-			foreach (ChipObject line in this.GetGroundEnumrator())
+			foreach (ChipObject line in this.GetGroundEnumerator())
 			{
 				if (line.IsVisible && line.Intersects(foot) && line.Position.Y > player.FallPosition.Y)
 				{
@@ -657,7 +657,7 @@ namespace MireMex
 		{
 			Vector2 foot = player.GetFootPosition();
 
-			foreach (ChipObject line in this.GetGroundEnumrator())
+			foreach (ChipObject line in this.GetGroundEnumerator())
 			{
 				if (line.IsVisible)
 				{
@@ -689,7 +689,7 @@ namespace MireMex
 			Vector2 left = player.GetLeftBodyPosition();
 			this.beforeStatus = player.animeStatus;
 
-			foreach (ChipObject line in this.GetGroundEnumrator())
+			foreach (ChipObject line in this.GetGroundEnumerator())
 			{
 				if (line.IsVisible && line.Intersects(left))
 				{
@@ -709,7 +709,7 @@ namespace MireMex
 		{
 			Vector2 right = player.GetRightBodyPosition();
 
-			foreach (ChipObject line in this.GetGroundEnumrator())
+			foreach (ChipObject line in this.GetGroundEnumerator())
 			{
 				if (line.IsVisible && line.Intersects(right))
 				{
@@ -744,10 +744,10 @@ namespace MireMex
 
 			Vector2 center = player.GetCenterPosition();
 	
-			foreach(ChipObject door in this.GetBlockEnumrator(BlockType.Door))
+			foreach(ChipObject door in this.GetBlockEnumerator(BlockType.Door))
 			{
 				//下に地形があるかの判定
-				if( this.GetGroundEnumrator().Count(x => x.IsVisible && x.PositionIndex.X == door.PositionIndex.X
+				if( this.GetGroundEnumerator().Count(x => x.IsVisible && x.PositionIndex.X == door.PositionIndex.X
 				&& x.PositionIndex.Y == door.PositionIndex.Y + 1) > 0 )
 				{
 					//ドアとの判定
@@ -770,7 +770,7 @@ namespace MireMex
 		{
 			Vector2 center = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumrator(BlockType.Needle))
+			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.Needle))
 			{
 				if (line.Intersects(center) && line.IsVisible)
 				{
@@ -787,11 +787,11 @@ namespace MireMex
 		/// </summary>
 		/// <param name="player">プレイヤー</param>
 		/// <returns>地形判定判定</returns>
-		public bool GetMirrorNeeleHitStatus(PlayerObject player)
+		public bool GetMirrorNeedleHitStatus(PlayerObject player)
 		{
 			Vector2 center = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumrator(BlockType.MirrorChangeNeedle))
+			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.MirrorChangeNeedle))
 			{
 				if (line.Intersects(center) && line.IsVisible && line.IsMirror == false)
 				{
@@ -811,7 +811,7 @@ namespace MireMex
 		{
 			Vector2 center = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumrator(BlockType.ActionNeedleType))
+			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.ActionNeedleType))
 			{
 				if (line.Intersects(center) && line.IsVisible &&  this.mapNeedleActionType == NeedleActionType.Attack )
 				{
@@ -830,7 +830,7 @@ namespace MireMex
 		{
 			Vector2 left = player.GetFootPosition();
 
-			foreach (ChipObject line in this.GetGroundEnumrator())
+			foreach (ChipObject line in this.GetGroundEnumerator())
 			{
 				// 通常落下時のブロックに当たった瞬間のダメージ
 				if (line.IsVisible &&
@@ -851,7 +851,7 @@ namespace MireMex
 		{
 			Vector2 foot = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumrator(BlockType.Switch))
+			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.Switch))
 			{
 				// 通常落下時のブロックに当たった瞬間のダメージ
 				if (line.IsVisible && line.Intersects(foot))
@@ -861,7 +861,7 @@ namespace MireMex
 
 					SoundManager.Instance.PlaySE("Content/Sound/SE/switch_push.wav");
 
-					foreach (ChipObject changeLine in this.GetBlockEnumrator(BlockType.ChangeVisibleBlock))
+					foreach (ChipObject changeLine in this.GetBlockEnumerator(BlockType.ChangeVisibleBlock))
 					{
 						if(this.stageMap.Layer[changeLine.LayerID].Name == "Switch")
 						{
@@ -870,7 +870,7 @@ namespace MireMex
 						}
 					}
 
-					foreach (ChipObject changeLine in this.GetBlockEnumrator(BlockType.ActionNeedleType))
+					foreach (ChipObject changeLine in this.GetBlockEnumerator(BlockType.ActionNeedleType))
 					{
 						if (this.stageMap.Layer[changeLine.LayerID].Name == "Switch")
 						{
@@ -892,21 +892,21 @@ namespace MireMex
 		{
 			Vector2 foot = player.GetCenterPosition();
 
-			if (this.GetBlockEnumrator(BlockType.WarpFirstDoorBottom).Count() == 0 || this.GetBlockEnumrator(BlockType.WarpSecondDoorBottom).Count() == 0)
+			if (this.GetBlockEnumerator(BlockType.WarpFirstDoorBottom).Count() == 0 || this.GetBlockEnumerator(BlockType.WarpSecondDoorBottom).Count() == 0)
 			{
 				return;
 			}
 
-			ChipObject warpFirstBottomChip = this.GetBlockEnumrator(BlockType.WarpFirstDoorBottom).First();
-			ChipObject warpSecondBottomChip = this.GetBlockEnumrator(BlockType.WarpSecondDoorBottom).First();
+			ChipObject warpFirstBottomChip = this.GetBlockEnumerator(BlockType.WarpFirstDoorBottom).First();
+			ChipObject warpSecondBottomChip = this.GetBlockEnumerator(BlockType.WarpSecondDoorBottom).First();
 
 			if (warpFirstBottomChip.IsVisible && warpFirstBottomChip.Intersects(foot))
 			{
-				player.Position = this.GetBlockEnumrator(BlockType.WarpSecondDoorTop).First().Position;
+				player.Position = this.GetBlockEnumerator(BlockType.WarpSecondDoorTop).First().Position;
 			}
 			else if (warpSecondBottomChip.IsVisible && warpSecondBottomChip.Intersects(foot))
 			{
-				player.Position = this.GetBlockEnumrator(BlockType.WarpFirstDoorTop).First().Position;
+				player.Position = this.GetBlockEnumerator(BlockType.WarpFirstDoorTop).First().Position;
 			}
 
 			if (!player.GetCenterPosition().Equals(foot))
@@ -924,18 +924,18 @@ namespace MireMex
 		{
 			Vector2 foot = player.GetCenterPosition();
 
-			if (this.GetBlockEnumrator(BlockType.WarpFirstDoorTop).Count() == 0 
-				|| this.GetBlockEnumrator(BlockType.WarpSecondDoorTop).Count() == 0
-				|| this.GetBlockEnumrator(BlockType.WarpFirstDoorBottom).Count() == 0
-				|| this.GetBlockEnumrator(BlockType.WarpSecondDoorBottom).Count() == 0 )
+			if (this.GetBlockEnumerator(BlockType.WarpFirstDoorTop).Count() == 0 
+				|| this.GetBlockEnumerator(BlockType.WarpSecondDoorTop).Count() == 0
+				|| this.GetBlockEnumerator(BlockType.WarpFirstDoorBottom).Count() == 0
+				|| this.GetBlockEnumerator(BlockType.WarpSecondDoorBottom).Count() == 0 )
 			{
 				return;
 			}
 
-			ChipObject warpFirstTopChip = this.GetBlockEnumrator(BlockType.WarpFirstDoorTop).First();
-			ChipObject warpSecondTopChip = this.GetBlockEnumrator(BlockType.WarpSecondDoorTop).First();
-			ChipObject warpFirstBottomChip = this.GetBlockEnumrator(BlockType.WarpFirstDoorBottom).First();
-			ChipObject warpSecondBottomChip = this.GetBlockEnumrator(BlockType.WarpSecondDoorBottom).First();
+			ChipObject warpFirstTopChip = this.GetBlockEnumerator(BlockType.WarpFirstDoorTop).First();
+			ChipObject warpSecondTopChip = this.GetBlockEnumerator(BlockType.WarpSecondDoorTop).First();
+			ChipObject warpFirstBottomChip = this.GetBlockEnumerator(BlockType.WarpFirstDoorBottom).First();
+			ChipObject warpSecondBottomChip = this.GetBlockEnumerator(BlockType.WarpSecondDoorBottom).First();
 
 			var playerLeftBottom = new Vector2(player.Position.X, player.Position.Y + AppData.Instance.PlayerSize.Y / 2);
 			var playerRightBottom = new Vector2(player.Position.X + AppData.Instance.PlayerSize.X, player.Position.Y + AppData.Instance.PlayerSize.Y / 2);
@@ -1113,7 +1113,7 @@ namespace MireMex
 		/// 地面のブロックをすべて取得
 		/// </summary>
 		/// <returns>地面のブロック情報</returns>
-		public IEnumerable<ChipObject> GetGroundEnumrator()
+		public IEnumerable<ChipObject> GetGroundEnumerator()
 		{
 			foreach (KeyValuePair<string, List<ChipObject>> layer in this.chipObjectList.Where(x => x.Key == "Game" || x.Key == "Switch"))
 			{
@@ -1132,7 +1132,7 @@ namespace MireMex
 		/// </summary>
 		/// <param name="type">指定ブロック</param>
 		/// <returns>指定ブロック情報</returns>
-		private IEnumerable<ChipObject> GetBlockEnumrator(BlockType type)
+		private IEnumerable<ChipObject> GetBlockEnumerator(BlockType type)
 		{
 			foreach (KeyValuePair<string, List<ChipObject>> layer in this.chipObjectList.Where(x => x.Key == "Game" || x.Key == "Switch"))
 			{

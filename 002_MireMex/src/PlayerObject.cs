@@ -1,6 +1,6 @@
 /*
  * Runs the player character once per frame through Update. HandleInput reads buttons to cast
- * magic, walk and start jumps; UpdateAction applies vertical speed and gravity; UpdateAnimeison
+ * magic, walk and start jumps; UpdateAction applies vertical speed and gravity; UpdateAnimation
  * picks the animation state and plays footsteps. The flags IsGround, IsLeftHit and IsRightHit are
  * read here but set by callers, except that jumps and Miss clear IsGround. Casts are reported
  * through the MagicAction event, and Draw picks an atlas frame from the animation state and frame
@@ -228,7 +228,7 @@ namespace MireMex
 			this.Position = position;
 			this.direction = Direction.Right;
 			// Forcing Stand resets animeFrame even when the status is already Stand.
-			this.ChangeAnimesionStatus(AnimeStatus.Stand, true);
+			this.ChangeAnimationStatus(AnimeStatus.Stand, true);
 			this.jumpSpeed = 0.0f;
 			// Assigning null inside the class drops every subscriber, so listeners must subscribe
 			// again after each reset.
@@ -262,7 +262,7 @@ namespace MireMex
 			this.UpdateAction();
 			
 			// アニメーション更新
-			this.UpdateAnimeison();
+			this.UpdateAnimation();
 			
 		}
 		
@@ -301,7 +301,7 @@ namespace MireMex
 					// Magic, so another cast waits until magicCount has run down and Stand
 					// returns. Side beats up, and up beats down, when buttons coincide.
 					this.magicCount = MagicEffectTime;
-					this.ChangeAnimesionStatus(AnimeStatus.Magic);
+					this.ChangeAnimationStatus(AnimeStatus.Magic);
 
                     // SE再生
                     SoundManager.Instance.PlaySE("Content/Sound/SE/magic01.wav");
@@ -317,7 +317,7 @@ namespace MireMex
 				else if (this.GetUpMagicInput())
 				{
 					this.magicCount = MagicEffectTime;
-					this.ChangeAnimesionStatus(AnimeStatus.UpMagic);
+					this.ChangeAnimationStatus(AnimeStatus.UpMagic);
 
                     // SE再生
                     SoundManager.Instance.PlaySE("Content/Sound/SE/magic01.wav");
@@ -331,7 +331,7 @@ namespace MireMex
 				else if (this.GetDownMagicInput())
 				{
 					this.magicCount = MagicEffectTime;
-					this.ChangeAnimesionStatus(AnimeStatus.DownMagic);
+					this.ChangeAnimationStatus(AnimeStatus.DownMagic);
 
                     // SE再生
                     SoundManager.Instance.PlaySE("Content/Sound/SE/magic01.wav");
@@ -409,7 +409,7 @@ namespace MireMex
 		/// <summary>
 		/// アニメーションを更新.
 		/// </summary>
-		public void UpdateAnimeison()
+		public void UpdateAnimation()
 		{
 			// アニメカウンタ上昇
 			this.animeFrame++;
@@ -427,15 +427,15 @@ namespace MireMex
 					// first, then Jump while rising, then Fall while dropping, and Stand only when
 					// magicCount is 0. At the apex, where jumpSpeed is exactly 0 in the air,
 					// neither Jump nor Fall is chosen.
-					this.ChangeAnimesionStatus(AnimeStatus.Move);
+					this.ChangeAnimationStatus(AnimeStatus.Move);
 				}
 				else if (!this.IsGround && this.jumpSpeed > 0.0f)
 				{
-					this.ChangeAnimesionStatus(AnimeStatus.Jump);
+					this.ChangeAnimationStatus(AnimeStatus.Jump);
 				}
 				else if (!this.IsGround && this.jumpSpeed < 0.0f)
 				{
-					this.ChangeAnimesionStatus(AnimeStatus.Fall);
+					this.ChangeAnimationStatus(AnimeStatus.Fall);
 				}
 				else if (this.magicCount == 0)
 				{
@@ -444,7 +444,7 @@ namespace MireMex
 					// update, counting the cast frame. Entering Move resets animeFrame to 0 after
 					// this method's increment, so the footstep check below sees 0 and footstep01
 					// plays at once, then footstep02 at frame 20, footstep01 at 40, and so on.
-					this.ChangeAnimesionStatus(AnimeStatus.Stand);
+					this.ChangeAnimationStatus(AnimeStatus.Stand);
 				}
 			}
 
@@ -493,7 +493,7 @@ namespace MireMex
 		/// </summary>
 		/// <param name="status">Status.</param>
 		/// <param name="isForce">強制フラグ.</param>
-		public void ChangeAnimesionStatus(AnimeStatus status, bool isForce = false)
+		public void ChangeAnimationStatus(AnimeStatus status, bool isForce = false)
 		{
 			if (this.animeStatus != status || isForce)
 			{
@@ -513,7 +513,7 @@ namespace MireMex
 				else if (status == AnimeStatus.Miss)
 				{
 					this.IsGround = false;
-					// Miss launches the character upward with the jump power. UpdateAnimeison
+					// Miss launches the character upward with the jump power. UpdateAnimation
 					// never leaves Goal or Miss, so gravity then carries the character down while
 					// the miss frame stays.
 					this.jumpSpeed = AppData.Instance.PlayerJumpPower;
@@ -524,7 +524,7 @@ namespace MireMex
 		/// <summary>
 		/// テクスチャアトラス内を探索.
 		/// </summary>
-		/// <returns>The animeison texture name.</returns>
+		/// <returns>The anime texture name.</returns>
 		private string GetAnimeTextureName()
 		{
 			string subTextureName = "";

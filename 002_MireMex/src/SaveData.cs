@@ -178,14 +178,14 @@ namespace MireMex
             StageResultData data = GetStageBestResult(stageIndex);
             int value = data != null ? data.Magic : InitialStageScoreValue;
             // A stage without a record yields 100, which is shown as 99.
-            return Math.Min(value, AppData.DisplayResulMaxNumber);
+            return Math.Min(value, AppData.DisplayResultMaxNumber);
         }
 
         public int GetStageMissTotal(int stageIndex)
         {
             StageResultData data = GetStageBestResult(stageIndex);
             int value = data != null ? data.Miss : InitialStageScoreValue;
-            return Math.Min(value, AppData.DisplayResulMaxNumber);
+            return Math.Min(value, AppData.DisplayResultMaxNumber);
         }
 
         public void InitializeCurrentRecord(int stageNumber = 0)

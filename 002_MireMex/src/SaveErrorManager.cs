@@ -13,7 +13,7 @@ namespace MireMex
 
         public static bool SaveInitializeCancel { get; set; }
 
-        public static bool SaveInitializeFalied { get; set; }
+        public static bool SaveInitializeFailed { get; set; }
 
         public static void Update()
         {
@@ -40,7 +40,7 @@ namespace MireMex
                 else
                 {
                     // 処理失敗なら
-                    SaveInitializeFalied = true;
+                    SaveInitializeFailed = true;
                 }
             }
 
@@ -102,7 +102,7 @@ namespace MireMex
 
         public static void OnDrawSaveInitializeFailedDialog(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            if (!SaveInitializeFalied)
+            if (!SaveInitializeFailed)
             {
                 return;
             }

@@ -22,7 +22,7 @@ namespace MireMex
 		/// <summary>
 		/// 上に持ち上がっているフレーム.
 		/// </summary>
-		private const short UpPositionFrameNumer = 5;
+		private const short UpPositionFrameNumber = 5;
 
 		/// <summary>
 		/// アニメーション 上昇値.
@@ -327,7 +327,7 @@ namespace MireMex
 				// -6, -4, -2 and 0 at 10.
 				short feedValue = (short)(SceneManager.UpLoadingValue * this.animCounter);
 
-				if (this.animCounter < SceneManager.UpPositionFrameNumer)
+				if (this.animCounter < SceneManager.UpPositionFrameNumber)
 				{
 					// 上昇中
 					return feedValue;
@@ -336,7 +336,7 @@ namespace MireMex
 				{
 					// 下降中
 					// 10 = フレームの数
-					short movingValue = (short)(SceneManager.UpLoadingValue * 5 + (short)(this.animCounter - SceneManager.UpPositionFrameNumer) * SceneManager.DownLoadingValue);
+					short movingValue = (short)(SceneManager.UpLoadingValue * 5 + (short)(this.animCounter - SceneManager.UpPositionFrameNumber) * SceneManager.DownLoadingValue);
 
 					// At 10 the highlight moves to the next character and the counter restarts;
 					// targetIndex runs 0 through 9 and then wraps to 0.

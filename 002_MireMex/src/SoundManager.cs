@@ -191,7 +191,7 @@ namespace MireMex
 			var max = AppData.Instance != null ? AppData.Instance.BGMVolume : 1.0f;
 			var min = AppData.Instance != null ? AppData.Instance.BGMMinVolume : 1.0f;
 
-			var volume = (volumeDownTime > 0) ? min : Leap(min, max, factor);
+			var volume = (volumeDownTime > 0) ? min : Lerp(min, max, factor);
 
 			SetBGMVolume(volume);
 
@@ -210,13 +210,13 @@ namespace MireMex
 		}
 
 		/// <summary>
-		/// Leapの実装.
+		/// Lerpの実装.
 		/// </summary>
 		/// <param name="start"></param>
 		/// <param name="end"></param>
 		/// <param name="factor"></param>
 		/// <returns></returns>
-		private static float Leap(float start, float end, float factor)
+		private static float Lerp(float start, float end, float factor)
 		{
 			return start + ((end - start) * factor);
 		}

@@ -83,7 +83,7 @@ namespace MireMex
 			RefreshRecord();
 
 			GlobalResource.Player.InitializeGame(Vector2.Zero);
-			GlobalResource.Player.ChangeAnimesionStatus(PlayerObject.AnimeStatus.Move, true);
+			GlobalResource.Player.ChangeAnimationStatus(PlayerObject.AnimeStatus.Move, true);
 
 
 			// BGM

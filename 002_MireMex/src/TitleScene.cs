@@ -523,7 +523,7 @@ namespace MireMex
 		// キラースプライトの表示
 		private void CreateKiraSprite()
 		{
-			foreach (TouchPoint touchpoint in InputManager.GetTouchs())
+			foreach (TouchPoint touchpoint in InputManager.GetTouches())
 			{
 				this.CreateKiraSprite(touchpoint.Position);
 			}

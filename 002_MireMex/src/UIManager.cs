@@ -126,7 +126,7 @@ namespace MireMex {
 		/// </summary>
 		public void UpdateTouch() {
 			
-				foreach (var touch in InputManager.GetTouchs()) {
+				foreach (var touch in InputManager.GetTouches()) {
 					for (int i = uiObjectList.Count - 1; i >= 0; --i) {
 						var uiObj = uiObjectList[i];
 						if (uiObj.IsVisible && uiObj.Intersects(touch.Position.ToPoint()) && uiObj.OnTouchEvent(touch)) {

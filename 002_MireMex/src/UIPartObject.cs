@@ -131,7 +131,7 @@ namespace MireMex {
 		/// </summary>
 		/// <returns>矩形</returns>
 		public Rectangle GetRectangle() {
-			var dest = UIPart.Rectangle.Leap(UIPart.Tween, Amount);
+			var dest = UIPart.Rectangle.Lerp(UIPart.Tween, Amount);
 			return dest;
 		}
 
