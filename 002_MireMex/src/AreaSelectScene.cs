@@ -153,7 +153,7 @@ namespace MireMex
 			this.UpdatePage();
 			this.UpdateAreaInfoWindow();
 
-			SoundManager.Instance.PlayBGM("Content/Sound/BGM/title_bgm02.mp3");
+			SoundManager.Instance.PlayBGM(BgmName.Title);
 		}
 
 		public override void UnloadContent()
@@ -260,7 +260,7 @@ namespace MireMex
 				SoundManager.Instance.PlaySE_Enter();
 				SaveData.Instance.IsHiddenAreaDialog = false;
 				this.hiddenInputCheck = 30;
-				SaveData.Instance.SaveXML("./Documents/SaveData.xml");
+				SaveData.Instance.SaveXML(SaveData.FileName);
 			}
 		}
 
@@ -443,7 +443,7 @@ namespace MireMex
 				return;
 			}
 
-			SceneHelper.DialogDraw(gameTime, spriteBatch, 10);
+			SceneHelper.DialogDraw(gameTime, spriteBatch, DialogMessage.HideAreaAppearance);
 		}
 
 		public override void OnFadeOutFinished()

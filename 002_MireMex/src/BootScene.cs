@@ -86,9 +86,9 @@ namespace MireMex
             // 初期化処理開始
             try
             {
-                AppData.Initialize("./Application/Content/AppData.xml");
-                UIManager.Initialize("./Application/Content/UISettings.xml");
-                ComicDataObject.Initialize("./Application/Content/ComicSetting.xml");
+                AppData.Initialize(AppData.FileName);
+                UIManager.Initialize(UIManager.FileName);
+                ComicDataObject.Initialize(ComicDataObject.FileName);
 
 
                 SoundManager.Instance.Initialize();
@@ -98,7 +98,7 @@ namespace MireMex
                 GlobalResource.Initialize(GraphicsDevice);
 
                 // セーブデータを初期化
-                SaveData.Initialize("./Documents/SaveData.xml");
+                SaveData.Initialize(SaveData.FileName);
 
                 // オートセーブ警告シーンへ
                 nextScene = new AutoSaveWarningScene(Owner);
@@ -130,7 +130,7 @@ namespace MireMex
                 SoundManager.Instance.PlaySE_Enter();
                 this.autoLoadFailed = false;
 
-                bool checkResult = SaveData.DataInitialize("./Documents/SaveData.xml");
+                bool checkResult = SaveData.DataInitialize(SaveData.FileName);
 
                 if (checkResult)
                 {

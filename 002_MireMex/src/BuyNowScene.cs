@@ -73,7 +73,7 @@ namespace MireMex
 				InputManager.GetStatus(VirtualButtons.Start) == InputState.Push)
 			{
 				// 決定音を鳴らす
-				SoundManager.Instance.PlaySE("Content/Sound/SE/touch_choice.wav");
+				SoundManager.Instance.PlaySE(SeName.touch_choice);
 
 				// 次のシーンへ
 				FadeOut();

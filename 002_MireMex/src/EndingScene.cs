@@ -236,7 +236,7 @@ namespace MireMex
             }
             #endregion
 
-            SoundManager.Instance.PlayBGM("Content/Sound/BGM/end2.mp3");
+            SoundManager.Instance.PlayBGM(BgmName.Ending);
         }
 
         /// <summary>コンテンツのアンロード</summary>

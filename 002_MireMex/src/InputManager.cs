@@ -65,8 +65,8 @@ namespace MireMex {
 		private const int KeyRepeatBegin = 60;
 		private const int KeyRepeatFrame = 5;
 
-		private static int[] buttonStatus = new int[9];
-		private static int[] pressCount = new int[9];
+		private static int[] buttonStatus = new int[(int)VirtualButtons.__MaxCount__];
+		private static int[] pressCount = new int[(int)VirtualButtons.__MaxCount__];
 		private static int[] touchStatus = new int[TouchPointMax];
 		private static int[] touchPressCount = new int[TouchPointMax];
 		private static Vector2[] touchPoints = new Vector2[TouchPointMax];

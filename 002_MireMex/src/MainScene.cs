@@ -263,7 +263,7 @@ namespace MireMex
 					playerObject.ChangeAnimationStatus(PlayerObject.AnimeStatus.Goal, false);
 					stageStatus = StageStatus.Goal;
 
-					SoundManager.Instance.PlaySE("Content/Sound/SE/clear.wav");
+					SoundManager.Instance.PlaySE(SeName.clear);
 				}
 				else
 				{
@@ -275,7 +275,7 @@ namespace MireMex
 						playerObject.ChangeAnimationStatus(PlayerObject.AnimeStatus.Miss, false);
 						stageStatus = StageStatus.Miss;
 
-						SoundManager.Instance.PlaySE("Content/Sound/SE/die01.wav");
+						SoundManager.Instance.PlaySE(SeName.die01);
 						FadeOut();
 
 						//リプレイ中でない
@@ -615,7 +615,7 @@ namespace MireMex
 							SaveData.Instance.IsHiddenAreaDialog = true;
 						}
 					}
-					SaveData.Instance.SaveXML("./Documents/SaveData.xml");
+					SaveData.Instance.SaveXML(SaveData.FileName);
 				}
 				else
 				{

@@ -330,7 +330,7 @@ namespace MireMex
 					this.changeVisibleBlockTime = time;
 
 					// ブロックを隠す効果音
-					SoundManager.Instance.PlaySE("Content/Sound/SE/hidden_block.wav");
+					SoundManager.Instance.PlaySE(SeName.hidden_block);
 
 					this.changeVisibleBlockFlg = false;
 
@@ -384,7 +384,7 @@ namespace MireMex
 				((this.changeNeedleActionTime + (1000.0f * AppData.Instance.ActionNeedleStopSecond)) < time))
 			{
 				this.changeNeedleActionTime = time;
-				SoundManager.Instance.PlaySE("Content/Sound/SE/toge_up.wav");
+				SoundManager.Instance.PlaySE(SeName.toge_up);
 				this.mapNeedleActionType = NeedleActionType.MoveUp;
 			}
 		}
@@ -669,7 +669,7 @@ namespace MireMex
 					{
 						if (line.Type == BlockType.LifeBlock)
 						{
-							SoundManager.Instance.PlaySE("Content/Sound/SE/glass_hibi.wav");
+							SoundManager.Instance.PlaySE(SeName.glass_hibi);
 							line.Damage += 1;
 						}
 					}
@@ -837,7 +837,7 @@ namespace MireMex
 					player.animeStatus == PlayerObject.AnimeStatus.Jump &&
 					line.Intersects(this.beforePosition) && line.Type == BlockType.JumpBlock)
 				{
-					SoundManager.Instance.PlaySE("Content/Sound/SE/bane.wav");
+					SoundManager.Instance.PlaySE(SeName.bane);
 					player.jumpSpeed -= (AppData.Instance.PlayerJumpPower * (-AppData.Instance.JumpBlockRate));
 				}
 			}
@@ -859,7 +859,7 @@ namespace MireMex
 					line.IsVisible = false;
 					this.changeSwitchLayerVisible(true);
 
-					SoundManager.Instance.PlaySE("Content/Sound/SE/switch_push.wav");
+					SoundManager.Instance.PlaySE(SeName.switch_push);
 
 					foreach (ChipObject changeLine in this.GetBlockEnumerator(BlockType.ChangeVisibleBlock))
 					{
@@ -911,7 +911,7 @@ namespace MireMex
 
 			if (!player.GetCenterPosition().Equals(foot))
 			{
-				SoundManager.Instance.PlaySE("Content/Sound/SE/warp.wav");
+				SoundManager.Instance.PlaySE(SeName.warp);
 				player.jumpSpeed = 2.5f;
 			}
 		}

@@ -304,7 +304,7 @@ namespace MireMex
 					this.ChangeAnimationStatus(AnimeStatus.Magic);
 
                     // SE再生
-                    SoundManager.Instance.PlaySE("Content/Sound/SE/magic01.wav");
+                    SoundManager.Instance.PlaySE(SeName.magic01);
 
                     // カコトル実行イベント発火
                     if (this.MagicAction != null)
@@ -320,7 +320,7 @@ namespace MireMex
 					this.ChangeAnimationStatus(AnimeStatus.UpMagic);
 
                     // SE再生
-                    SoundManager.Instance.PlaySE("Content/Sound/SE/magic01.wav");
+                    SoundManager.Instance.PlaySE(SeName.magic01);
 
                     // カコトル実行イベント発火
                     if (this.MagicAction != null)
@@ -334,7 +334,7 @@ namespace MireMex
 					this.ChangeAnimationStatus(AnimeStatus.DownMagic);
 
                     // SE再生
-                    SoundManager.Instance.PlaySE("Content/Sound/SE/magic01.wav");
+                    SoundManager.Instance.PlaySE(SeName.magic01);
 
                     // カコトル実行イベント発火
                     if (this.MagicAction != null)
@@ -367,7 +367,7 @@ namespace MireMex
 				jumpSpeed = AppData.Instance.PlayerJumpPower;
 
                 // SE再生
-                SoundManager.Instance.PlaySE("Content/Sound/SE/jump01.wav");
+                SoundManager.Instance.PlaySE(SeName.jump01);
 			}
 		}
 
@@ -452,7 +452,7 @@ namespace MireMex
             if (this.animeStatus == AnimeStatus.Move && (this.animeFrame % 20) == 0 && !this.IsLoadObject)
             {
                 // 20フレームごとにSE再生
-                SoundManager.Instance.PlaySE((this.animeFrame % 40) == 0 ? "Content/Sound/SE/footstep01.wav" : "Content/Sound/SE/footstep02.wav");
+                SoundManager.Instance.PlaySE((this.animeFrame % 40) == 0 ? SeName.footstep01 : SeName.footstep02);
             }
 		}
 

@@ -45,18 +45,18 @@ namespace MireMex
             this.StageNumber = stagenumber;
             this.areaNumber = areaNumber;
 
-            displayBestMagic = displayBestRecord != null ? displayBestRecord.Magic : 99;
-            displayBestMiss = displayBestRecord != null ? displayBestRecord.Miss : 99;
+            displayBestMagic = displayBestRecord != null ? displayBestRecord.Magic : AppData.DisplayResultMaxNumber;
+            displayBestMiss = displayBestRecord != null ? displayBestRecord.Miss : AppData.DisplayResultMaxNumber;
 
-            displayCurrentMagic = displayCurrentRecord != null ? displayCurrentRecord.Magic : 99;
-            displayCurrentMiss = displayCurrentRecord != null ? displayCurrentRecord.Miss : 99;
+            displayCurrentMagic = displayCurrentRecord != null ? displayCurrentRecord.Magic : AppData.DisplayResultMaxNumber;
+            displayCurrentMiss = displayCurrentRecord != null ? displayCurrentRecord.Miss : AppData.DisplayResultMaxNumber;
 
             // 99以上の場合は９９で丸める
-            displayBestMagic = Math.Min(displayBestMagic, 99);
-            displayBestMiss = Math.Min(displayBestMiss, 99);
+            displayBestMagic = Math.Min(displayBestMagic, AppData.DisplayResultMaxNumber);
+            displayBestMiss = Math.Min(displayBestMiss, AppData.DisplayResultMaxNumber);
 
-            displayCurrentMagic = Math.Min(displayCurrentMagic, 99);
-            displayCurrentMiss = Math.Min(displayCurrentMiss, 99);
+            displayCurrentMagic = Math.Min(displayCurrentMagic, AppData.DisplayResultMaxNumber);
+            displayCurrentMiss = Math.Min(displayCurrentMiss, AppData.DisplayResultMaxNumber);
         }
 
         public override void Initialize(GameTime gameTime)
@@ -480,17 +480,13 @@ namespace MireMex
         // エンディング未読の状態で最終面にいるとき
         private bool IsEndingJump()
         {
-            var keyName = "Ending";
-            var result = SaveData.Instance.GetComicViewList(keyName);
-            return (IsEndingStage() && (result == false));
+            return (IsEndingStage() && (SaveData.Instance.GetComicViewList(ComicDataObject.ComicEndingName) == false));
         }
 
         // 最終コミック未読の状態で最終ステージにいるとき
         private bool IsFinalComicJump()
         {
-            var keyName = "Area6Clear";
-            var result = SaveData.Instance.GetComicViewList(keyName);
-            return (IsFinalStage() && (result == false));
+            return (IsFinalStage() && (SaveData.Instance.GetComicViewList(ComicDataObject.ComicFinalAreaName) == false));
         }
         
         // 「次へ」ボタンを非表示にするべきかどうか

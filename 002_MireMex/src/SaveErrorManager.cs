@@ -30,7 +30,7 @@ namespace MireMex
                 SaveFailed = false;
 
                 // セーブデータを初期化
-                bool checkResult = SaveData.DataInitialize("./Documents/SaveData.xml");
+                bool checkResult = SaveData.DataInitialize(SaveData.FileName);
 
                 if (checkResult)
                 {

@@ -43,14 +43,14 @@ namespace MireMex
         {
             if (stageIndex == 50)
             {
-                var comicName = "Ending";
+                var comicName = ComicDataObject.ComicEndingName;
                 SaveData.Instance.IsGalleryDialog = true;
                 SaveData.Instance.AddComicViewList(comicName);
                 return new EndingScene(owner, new TitleScene(owner, false));
             }
             else
             {
-                var comicName = "Area6Clear";
+                var comicName = ComicDataObject.ComicFinalAreaName;
                 SaveData.Instance.AddComicViewList(comicName);
                 return new ComicPlayScene(owner, comicName, new TitleScene(owner, false));
             }
@@ -92,7 +92,7 @@ namespace MireMex
         /// </summary>
         public static void OnDrawSaveDataLoadFailedDialog(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            DialogDraw(gameTime, spriteBatch, 1);
+            DialogDraw(gameTime, spriteBatch, DialogMessage.AutoLoadFailed);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace MireMex
         /// </summary>
         public static void OnDrawSaveInitializeCompleteDialog(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            DialogDraw(gameTime, spriteBatch, 3);
+            DialogDraw(gameTime, spriteBatch, DialogMessage.SaveInitializedComplete);
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace MireMex
         /// </summary>
         public static void OnDrawSaveInitializeCancelDialog(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            DialogDraw(gameTime, spriteBatch, 2);
+            DialogDraw(gameTime, spriteBatch, DialogMessage.SaveInitializeCancel);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace MireMex
         /// </summary>
         public static void OnDrawSaveInitializeFailedDialog(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            DialogDraw(gameTime, spriteBatch, 4);
+            DialogDraw(gameTime, spriteBatch, DialogMessage.SaveInitializeFailed);
         }
 
         /// <summary>
@@ -124,7 +124,7 @@ namespace MireMex
         /// </summary>
         public static void OnDrawSaveFailedDialog(GameTime gameTime, SpriteBatch spriteBatch)
         {
-            DialogDraw(gameTime, spriteBatch, 5);
+            DialogDraw(gameTime, spriteBatch, DialogMessage.SaveFailed);
         }
 
         private static void OptionDraw(SpriteBatch spriteBatch, int messageCode)
@@ -239,7 +239,7 @@ namespace MireMex
 
         private static bool IsNextButtonOnly(int messageCode)
         {
-            if (messageCode == 0 || messageCode == 3)
+            if (messageCode == DialogMessage.AutoSaveWarning || messageCode == DialogMessage.SaveInitializedComplete)
             {
                 return true;
             }
@@ -249,8 +249,8 @@ namespace MireMex
 
         private static bool IsEnterButtonOnly(int messageCode)
         {
-            if (messageCode == 7 || messageCode == 8 || 
-                messageCode == 9 || messageCode == 10)
+            if (messageCode == DialogMessage.BuyFailed || messageCode == DialogMessage.BuyComplete || 
+                messageCode == DialogMessage.GalleryNotice || messageCode == DialogMessage.HideAreaAppearance)
             {
                 return true;
             }

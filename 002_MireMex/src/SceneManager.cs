@@ -336,7 +336,7 @@ namespace MireMex
 				{
 					// 下降中
 					// 10 = フレームの数
-					short movingValue = (short)(SceneManager.UpLoadingValue * 5 + (short)(this.animCounter - SceneManager.UpPositionFrameNumber) * SceneManager.DownLoadingValue);
+					short movingValue = (short)(SceneManager.UpLoadingValue * SceneManager.UpPositionFrameNumber + (this.animCounter - SceneManager.UpPositionFrameNumber) * SceneManager.DownLoadingValue);
 
 					// At 10 the highlight moves to the next character and the counter restarts;
 					// targetIndex runs 0 through 9 and then wraps to 0.

@@ -44,8 +44,8 @@ namespace MireMex
 		/// </summary>
 		readonly List<string> VolumeDownSeList = new List<string>
 		{
-			"Content/Sound/SE/clear.wav",
-			"Content/Sound/SE/die01.wav",
+			SeName.clear,
+			SeName.die01,
 		};
 
 		/// <summary>
@@ -226,7 +226,7 @@ namespace MireMex
 		/// </summary>
 		public void PlaySE_LogoTouch()
 		{
-			PlaySE("Content/Sound/SE/touch_logo.wav");
+			PlaySE(SeName.touch_logo);
 		}
 
 		/// <summary>
@@ -234,7 +234,7 @@ namespace MireMex
 		/// </summary>
 		public void PlaySE_Select()
 		{
-			PlaySE("Content/Sound/SE/touch_01.wav");
+			PlaySE(SeName.touch_01);
 		}
 
 		/// <summary>
@@ -242,7 +242,7 @@ namespace MireMex
 		/// </summary>
 		public void PlaySE_StageSelect()
 		{
-			PlaySE("Content/Sound/SE/select_stage.wav");
+			PlaySE(SeName.select_stage);
 		}
 
 		/// <summary>
@@ -250,7 +250,7 @@ namespace MireMex
 		/// </summary>
 		public void PlaySE_Enter()
 		{
-			PlaySE("Content/Sound/SE/touch_choice.wav");
+			PlaySE(SeName.touch_choice);
 		}
 
 		/// <summary>
@@ -258,7 +258,7 @@ namespace MireMex
 		/// </summary>
 		public void PlaySE_TitleEnter()
 		{
-			PlaySE("Content/Sound/SE/title_kettei.wav");
+			PlaySE(SeName.title_kettei);
 		}
 
 		/// <summary>
@@ -266,7 +266,7 @@ namespace MireMex
 		/// </summary>
 		public void PlaySE_Cancel()
 		{
-			PlaySE("Content/Sound/SE/cancel.wav");
+			PlaySE(SeName.cancel);
 		}
 	}
 }

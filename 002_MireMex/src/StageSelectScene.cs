@@ -87,7 +87,7 @@ namespace MireMex
 
 
 			// BGM
-			SoundManager.Instance.PlayBGM("Content/Sound/BGM/title_bgm02.mp3");
+			SoundManager.Instance.PlayBGM(BgmName.Title);
 		}
 
 		void InitializeThumbnail()

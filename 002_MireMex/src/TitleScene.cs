@@ -72,7 +72,7 @@ namespace MireMex
 
 			menuIndexCount = GetMenuIndexCount();
 
-			SoundManager.Instance.PlayBGM("Content/Sound/BGM/title_bgm02.mp3");
+			SoundManager.Instance.PlayBGM(BgmName.Title);
 		}
 
 		public override void UnloadContent()
@@ -442,7 +442,7 @@ namespace MireMex
 			inAppPurchaseManager.OnPurchased += product => {
 				if (product.IsTicketValid == true) {
 					SaveData.Instance.IsPurchased = true;
-					SaveData.Instance.SaveXML("./Documents/SaveData.xml");
+					SaveData.Instance.SaveXML(SaveData.FileName);
 					Owner.ChangeScene(new TitleScene(Owner, true));	// フォントを切り替えるときに、Scenを一度切り替える。
 				}
 			};
@@ -489,7 +489,7 @@ namespace MireMex
 
 				// フラグを落とす
 				SaveData.Instance.IsGalleryDialog = false;	
-				SaveData.Instance.SaveXML("./Documents/SaveData.xml");
+				SaveData.Instance.SaveXML(SaveData.FileName);
 			}
 		}
 
@@ -585,28 +585,28 @@ namespace MireMex
 		void OnDrawBuyCompleteDialog(GameTime gameTime, SpriteBatch spriteBatch)
 		{
 			if (changeVersion) {
-				SceneHelper.DialogDraw (gameTime, spriteBatch, 8);
+				SceneHelper.DialogDraw (gameTime, spriteBatch, DialogMessage.BuyComplete);
 			}
 		}
 
 		void OnDrawBuyCheckDialog(GameTime gameTime, SpriteBatch spriteBatch)
 		{
 			if (isPurchaseDialogEnter) {
-				SceneHelper.DialogDraw (gameTime, spriteBatch, 6);
+				SceneHelper.DialogDraw (gameTime, spriteBatch, DialogMessage.ProductBuyCheck);
 			}
 		}
 
 		void OnDrawGalleryNotificationDialog(GameTime gameTime, SpriteBatch spriteBatch)
 		{
 			if (SaveData.Instance.IsGalleryDialog == true) {
-				SceneHelper.DialogDraw (gameTime, spriteBatch, 9);
+				SceneHelper.DialogDraw (gameTime, spriteBatch, DialogMessage.GalleryNotice);
 			}
 		}
 
 		void OnDrawBuyErrorDialog(GameTime gameTime, SpriteBatch spriteBatch)
 		{
 			if (isPurchaseError) {
-				SceneHelper.DialogDraw (gameTime, spriteBatch, 7);
+				SceneHelper.DialogDraw (gameTime, spriteBatch, DialogMessage.BuyFailed);
 			}
 		}
 
