@@ -65,11 +65,11 @@ namespace MireMex
 
 			// Load from BMF
 			bool isBMFont = false;
-			string fileExt;
+			string signature;
 			using (var reader = new BinaryReader(File.OpenRead(path)))
 			{
-				fileExt = Encoding.ASCII.GetString(reader.ReadBytes(3));
-				isBMFont = (fileExt == "BMF");
+				signature = Encoding.ASCII.GetString(reader.ReadBytes(3));
+				isBMFont = (signature == "BMF");
 			}
 
 			if (isBMFont)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -47,23 +46,20 @@ namespace MireMex
 				yield break;
 			}
 
-			char textChar;
 			BMFontChar fontChar;
 			foreach (char character in text)
 			{
-				textChar = character;
-
-				if (textChar == '\n')
+				if (character == '\n')
 				{
 					yield return null;
 					continue;
 				} 
-				else if (textChar == '\r')
+				else if (character == '\r')
 				{
 					continue;
 				}
 
-				fontChar = this.Chars.GetChar(Convert.ToInt32(textChar));
+				fontChar = this.Chars.GetChar(Convert.ToInt32(character));
 				if (fontChar == null)
 				{
 					continue;
@@ -83,9 +79,6 @@ namespace MireMex
 		/// <returns>Deserialized instance.</returns>
 		public static BMFontContent LoadBinary(string path)
 		{
-			var time = new Stopwatch();
-			time.Start();
-
 			BMFontContent fnt = new BMFontContent();
 
 			using (var reader = new BinaryReader(File.OpenRead(path)))
@@ -149,8 +142,8 @@ namespace MireMex
 			// 1 から始まるかで処理を変える。
 			// 1 - pageCount という値が入っていたら、
 			// chars の page 値を -1 する。
-			int fltMaxPage = fnt.Chars.CharList.Max(x => x.Page);
-			if (fltMaxPage == fnt.Pages.Count)
+			int maxPage = fnt.Chars.CharList.Max(x => x.Page);
+			if (maxPage == fnt.Pages.Count)
 			{
 				fnt.Chars.CharList.ForEach(x => x.Page -= 1);
 			}
@@ -166,7 +159,7 @@ namespace MireMex
 		{
 			short blockFontSize = reader.ReadInt16();
 			// Font の設定同士を +、& で連結したもの
-			byte numBits = reader.ReadByte();
+			byte bitField = reader.ReadByte();
 			reader.ReadByte();
 			ushort stretchH = reader.ReadUInt16();
 			byte aa = reader.ReadByte();
@@ -180,20 +173,20 @@ namespace MireMex
 			byte spacingVert = reader.ReadByte();
 			byte outline = reader.ReadByte();
 
-			byte[] blockName = ReadStringBytes(reader);
+			byte[] faceName = ReadStringBytes(reader);
 
 			BMFontInfo info = new BMFontInfo() {
 													Size = blockFontSize,
-													Smooth = (numBits & 128) == 0 ? 0 : 1,
-													Unicode	= (numBits & 64) == 0 ? 0 : 1,
-													Italic	= (numBits & 32) == 0 ? 0 : 1,
-													Bold = (numBits & 16) == 0 ? 0 : 1,
+													Smooth = (bitField & 128) == 0 ? 0 : 1,
+													Unicode	= (bitField & 64) == 0 ? 0 : 1,
+													Italic	= (bitField & 32) == 0 ? 0 : 1,
+													Bold = (bitField & 16) == 0 ? 0 : 1,
 													StretchH = stretchH,
 													Aa = aa,
 													Padding = string.Format("{0},{1},{2},{3}", paddingUp, paddingRight, paddingDown, paddingLeft),
 													Spacing = string.Format("{0},{1}", spacingHoriz, spacingVert),
 													Outline = outline,
-													Face = Encoding.UTF8.GetString(blockName)
+													Face = Encoding.UTF8.GetString(faceName)
 											  };
 
 			return info;
@@ -201,7 +194,7 @@ namespace MireMex
 
 		private static BMFontCommon ReadCommonBlock(BinaryReader reader)
 		{
-			ushort numLineHeight = reader.ReadUInt16();
+			ushort lineHeight = reader.ReadUInt16();
 			ushort baseHeight = reader.ReadUInt16();
 			ushort texWidth = reader.ReadUInt16();
 			ushort texHeight = reader.ReadUInt16();
@@ -214,7 +207,7 @@ namespace MireMex
 
 			BMFontCommon common = new BMFontCommon()
 										{
-											LineHeight = numLineHeight,
+											LineHeight = lineHeight,
 											Base = baseHeight,
 											ScaleW = texWidth,
 											ScaleH = texHeight,
@@ -231,19 +224,19 @@ namespace MireMex
 
 		private static BMFontPage ReadPagesBlock(BinaryReader reader)
 		{
-			byte[] blockName = ReadStringBytes(reader);
-			BMFontPage bitPage = new BMFontPage()
+			byte[] fileName = ReadStringBytes(reader);
+			BMFontPage page = new BMFontPage()
 										{
-											File = Encoding.UTF8.GetString(blockName)
+											File = Encoding.UTF8.GetString(fileName)
 										};
-			return bitPage;
+			return page;
 		}
 
 		private static BMFontChar ReadCharsBlock(BinaryReader reader)
 		{
 			uint charID = reader.ReadUInt32();
-			ushort bx = reader.ReadUInt16();
-			ushort by = reader.ReadUInt16();
+			ushort x = reader.ReadUInt16();
+			ushort y = reader.ReadUInt16();
 			ushort charWidth = reader.ReadUInt16();
 			ushort charHeight = reader.ReadUInt16();
 			short xOffset = reader.ReadInt16();
@@ -252,8 +245,8 @@ namespace MireMex
 			byte page = reader.ReadByte();
 			byte chnl = reader.ReadByte();
 
-			BMFontChar bitChar = new BMFontChar(){ ID = charID, X = bx, Y = by, Width = charWidth, Height = charHeight, XOffset = xOffset, YOffset = yOffset, XAdvance = xAdvance, Page = page, Chnl = chnl };
-			return bitChar;
+			BMFontChar fontChar = new BMFontChar(){ ID = charID, X = x, Y = y, Width = charWidth, Height = charHeight, XOffset = xOffset, YOffset = yOffset, XAdvance = xAdvance, Page = page, Chnl = chnl };
+			return fontChar;
 		}
 
 		private static BMFontKerning ReadKerningPairsBlock(BinaryReader reader)
@@ -262,8 +255,8 @@ namespace MireMex
 			uint second = reader.ReadUInt32();
 			short amount = reader.ReadInt16();
 
-			BMFontKerning bx = new BMFontKerning() { First = first, Second = second, Amount = amount };
-			return bx;
+			BMFontKerning kerning = new BMFontKerning() { First = first, Second = second, Amount = amount };
+			return kerning;
 		}
 
 		private static byte[] ReadStringBytes(BinaryReader reader)
