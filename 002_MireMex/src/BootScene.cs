@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -80,9 +79,6 @@ namespace MireMex
                 return;
             }
 
-            Stopwatch sWatch = new Stopwatch();
-
-            sWatch.Start();
             // 初期化処理開始
             try
             {
@@ -237,7 +233,7 @@ namespace MireMex
 
         private string GetBgAssetPath()
         {
-            return string.Format("Content/Graphic/UI/boot_bg.dds", 1);
+            return "Content/Graphic/UI/boot_bg.dds";
         }
     }
 }

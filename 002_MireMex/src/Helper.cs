@@ -2,19 +2,6 @@ using System.Collections.Generic;
 
 using Microsoft.Xna.Framework.Graphics;
 
-using PathString = System.IO.Path;
-using FileNotFoundException = System.IO.FileNotFoundException;
-using PathIO = System.IO.Path;
-using File = System.IO.File;
-using Debug = System.Diagnostics.Debug;
-using Keys = Microsoft.Xna.Framework.Input.Keys;
-
-using StreamReader = System.IO.StreamReader;
-using StreeamWriter = System.IO.StreamWriter;
-using FileStream = System.IO.FileStream;
-using FileAccess = System.IO.FileAccess;
-using FileMode = System.IO.FileMode;
-using StopWatch = System.Diagnostics.Stopwatch;
 using System.IO;
 using Platinum;
 
@@ -51,9 +38,6 @@ namespace MireMex
 		/// <param name="path">Path.</param>
 		public static Texture2D LoadTexture2D(GraphicsDevice graphicsDevice, string path)
 		{
-			var stopWatch = new StopWatch();
-			stopWatch.Start();
-
 			// 相対パスを絶対パスに変える
 			var absolutePath = GetAppContent(path);
 
@@ -65,8 +49,7 @@ namespace MireMex
 
 			using (System.IO.FileStream stream = System.IO.File.OpenRead(absolutePath))
 			{
-				Microsoft.Xna.Framework.Graphics.Texture2D texture = Microsoft.Xna.Framework.Graphics.Texture2D.FromStream(graphicsDevice, stream);
-				return texture;
+				return Texture2D.FromStream(graphicsDevice, stream);
 			}
 		}
 
@@ -92,10 +75,10 @@ namespace MireMex
 		public static Platinum.Map LoadMap(string filename, int areaIndex)
 		{
 			var fieldMap = Map.Load(filename);
-			if (PathIO.GetExtension(filename) == ".fmf")
+			if (Path.GetExtension(filename) == ".fmf")
 			{
-				var tip = AppData.Instance.MapChipTable[areaIndex];
-				fieldMap.Parts = new List<Parts>() { null, tip };
+				var chip = AppData.Instance.MapChipTable[areaIndex];
+				fieldMap.Parts = new List<Parts>() { null, chip };
 
 				fieldMap.Layer[0].Name = "Bg1";
 				fieldMap.Layer[1].Name = "Bg2";

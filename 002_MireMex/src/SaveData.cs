@@ -7,12 +7,10 @@
  * sized from its stage list.
  */
 using Platinum;
-using Sce.PlayStation.Core.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -130,8 +128,7 @@ namespace MireMex
 
         public bool GetComicViewList(string name) {
             // A missing list counts as nothing viewed.
-            var r = (this.ComicViewList != null) && this.ComicViewList.Contains( name);
-            return r;
+            return (this.ComicViewList != null) && this.ComicViewList.Contains( name);
         }
 
 
@@ -144,8 +141,7 @@ namespace MireMex
         {
             // Returns null when no record carries this number; with duplicates, the first one
             // wins.
-            StageResultData data = StageBestData.FirstOrDefault(x => x.StageNumber == stageNumber);
-            return data;
+            return StageBestData.FirstOrDefault(x => x.StageNumber == stageNumber);
         }
 
         public int GetAreaMagicTotal(int beginIndex, int endIndex)
@@ -265,8 +261,6 @@ namespace MireMex
         {
             try
             {
-                var cipher = new RijndaelManaged();
-                cipher.Key = AccountInformation.UniqueID;
                 // Writes the shared Instance, whichever object this is called on. Any failure sets
                 // SaveErrorManager.SaveFailed instead of throwing.
                 Serializer.Save<SaveData>(filename, Instance, true);

@@ -32,7 +32,7 @@ public static class Serializer
 	{
 		System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(T));
 
-		// Goglで調べると、AccountInformation.GetUniqueID関数を使用している場合が多い。
+		// Googleで調べると、AccountInformation.GetUniqueID関数を使用している場合が多い。
 		// しかし、この関数はSCEのツール環境では使用できないらしい。
 		using (var algorithm = new System.Security.Cryptography.RijndaelManaged()) {
 			var encryptor = algorithm.CreateEncryptor(Sce.PlayStation.Core.Services.AccountInformation.UniqueID, new byte[16]);
@@ -70,10 +70,6 @@ public static class Serializer
 	/// <returns>読み込んだストリームでデシリアライズした型T</returns>
 	public static T LoadFromStream<T>(string fileName, System.IO.Stream stream, bool decryptFlg) where T : class
 	{
-		// 読み込み処理のスピードを計測
-		System.Diagnostics.Stopwatch watch = new System.Diagnostics.Stopwatch();
-		watch.Start();
-
 		if (decryptFlg == true) {
 			return DecryptData<T>(fileName, stream);
 		} else {
