@@ -519,11 +519,9 @@ namespace MireMex
 
 		private void OnDrawStageText(UIPartObject sender, GameTime gameTime, SpriteBatch spriteBatch)
 		{
-			var subt = uiImages.GetSubTexture("stage.png");
-			Rectangle srcR = subt.ToRectangle();
+			Rectangle srcR = uiImages.GetSubTexture("stage.png").ToRectangle();
 			Rectangle dstR = sender.GetRectangle();
-			Microsoft.Xna.Framework.Graphics.Texture2D tex = uiImages.Texture;
-			spriteBatch.Draw(tex, dstR, srcR, sender.DrawColor);
+			spriteBatch.Draw(uiImages.Texture, dstR, srcR, sender.DrawColor);
 		}
 
 		private void OnDrawStageNumber(UIPartObject sender, GameTime gameTime, SpriteBatch spriteBatch)
@@ -536,13 +534,11 @@ namespace MireMex
 			pos.Y = dstR.Y;
 			for (int s = 0; s < num.Length; ++s)
 			{
-				int lastN = Convert.ToInt32(num[s] - 48);
+				int lastN = num[s] - '0';
 				string nfile = String.Format("number_{0:00}.png", lastN);
 				//テクスチャから各キャラクターの描画位置の切り替え
-				var subt = uiImages.GetSubTexture(nfile);
-				Rectangle srcR = subt.ToRectangle();
-				Microsoft.Xna.Framework.Graphics.Texture2D tex = uiImages.Texture;
-				spriteBatch.Draw(tex, pos, srcR, sender.DrawColor);
+				Rectangle srcR = uiImages.GetSubTexture(nfile).ToRectangle();
+				spriteBatch.Draw(uiImages.Texture, pos, srcR, sender.DrawColor);
 				pos.X += srcR.Width;
 			}
 		}
@@ -642,17 +638,17 @@ namespace MireMex
 
 		private bool GetAreaNoMissCheck()
 		{
-			bool[] no_miss = new bool[6];
-			for (int i = 0; i < no_miss.Length; ++i)
+			bool[] noMiss = new bool[6];
+			for (int i = 0; i < noMiss.Length; ++i)
 			{
 				int startNo = i * 10;
 				int endNo = startNo + 9;
 				int total = SaveData.Instance.GetAreaMissTotal(startNo, endNo);
-				no_miss[i] = (total == 0);
+				noMiss[i] = (total == 0);
 			}
 
 			//5つ以上クリアしている
-			return no_miss.Count(x => x) >= 5;
+			return noMiss.Count(x => x) >= 5;
 		}
 		#endregion
 
@@ -671,8 +667,7 @@ namespace MireMex
         {
             int selectArea = areaNumber - 1;
             string filename = System.IO.Path.GetFileNameWithoutExtension(AppData.Instance.MapChipTable[selectArea].Source) + ".png";
-            string path = System.IO.Path.Combine("Content/Map", filename);
-            return path;
+            return System.IO.Path.Combine("Content/Map", filename);
         }
         #endregion
 

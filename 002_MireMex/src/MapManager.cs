@@ -828,8 +828,6 @@ namespace MireMex
 		/// <param name="player">プレイヤー</param>
 		public void JumpBlockLifeStatus(PlayerObject player)
 		{
-			Vector2 left = player.GetFootPosition();
-
 			foreach (ChipObject line in this.GetGroundEnumerator())
 			{
 				// 通常落下時のブロックに当たった瞬間のダメージ
@@ -849,12 +847,12 @@ namespace MireMex
 		/// <param name="player">プレイヤー</param>
 		public void SwitchHitUpdate(PlayerObject player)
 		{
-			Vector2 foot = player.GetCenterPosition();
+			Vector2 center = player.GetCenterPosition();
 
 			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.Switch))
 			{
 				// 通常落下時のブロックに当たった瞬間のダメージ
-				if (line.IsVisible && line.Intersects(foot))
+				if (line.IsVisible && line.Intersects(center))
 				{
 					line.IsVisible = false;
 					this.changeSwitchLayerVisible(true);
@@ -890,7 +888,7 @@ namespace MireMex
 		/// <param name="player">プレイヤー</param>
 		public void WarpHitUpdate(PlayerObject player)
 		{
-			Vector2 foot = player.GetCenterPosition();
+			Vector2 center = player.GetCenterPosition();
 
 			if (this.GetBlockEnumerator(BlockType.WarpFirstDoorBottom).Count() == 0 || this.GetBlockEnumerator(BlockType.WarpSecondDoorBottom).Count() == 0)
 			{
@@ -900,16 +898,16 @@ namespace MireMex
 			ChipObject warpFirstBottomChip = this.GetBlockEnumerator(BlockType.WarpFirstDoorBottom).First();
 			ChipObject warpSecondBottomChip = this.GetBlockEnumerator(BlockType.WarpSecondDoorBottom).First();
 
-			if (warpFirstBottomChip.IsVisible && warpFirstBottomChip.Intersects(foot))
+			if (warpFirstBottomChip.IsVisible && warpFirstBottomChip.Intersects(center))
 			{
 				player.Position = this.GetBlockEnumerator(BlockType.WarpSecondDoorTop).First().Position;
 			}
-			else if (warpSecondBottomChip.IsVisible && warpSecondBottomChip.Intersects(foot))
+			else if (warpSecondBottomChip.IsVisible && warpSecondBottomChip.Intersects(center))
 			{
 				player.Position = this.GetBlockEnumerator(BlockType.WarpFirstDoorTop).First().Position;
 			}
 
-			if (!player.GetCenterPosition().Equals(foot))
+			if (!player.GetCenterPosition().Equals(center))
 			{
 				SoundManager.Instance.PlaySE(SeName.warp);
 				player.jumpSpeed = 2.5f;
@@ -922,7 +920,7 @@ namespace MireMex
 		/// <param name="player">プレイヤー</param>
 		public void WarpEffectUpdate(PlayerObject player)
 		{
-			Vector2 foot = player.GetCenterPosition();
+			Vector2 center = player.GetCenterPosition();
 
 			if (this.GetBlockEnumerator(BlockType.WarpFirstDoorTop).Count() == 0 
 				|| this.GetBlockEnumerator(BlockType.WarpSecondDoorTop).Count() == 0
@@ -940,8 +938,8 @@ namespace MireMex
 			var playerLeftBottom = new Vector2(player.Position.X, player.Position.Y + AppData.Instance.PlayerSize.Y / 2);
 			var playerRightBottom = new Vector2(player.Position.X + AppData.Instance.PlayerSize.X, player.Position.Y + AppData.Instance.PlayerSize.Y / 2);
 
-			if (warpFirstTopChip.IsVisible && (warpFirstTopChip.Intersects(foot) || warpFirstTopChip.Intersects(playerLeftBottom) || warpFirstTopChip.Intersects(playerRightBottom))
-				|| ( warpFirstBottomChip.IsVisible && (warpFirstBottomChip.Intersects(foot) || (warpFirstBottomChip.Intersects(playerLeftBottom) || warpFirstBottomChip.Intersects(playerRightBottom)))))
+			if (warpFirstTopChip.IsVisible && (warpFirstTopChip.Intersects(center) || warpFirstTopChip.Intersects(playerLeftBottom) || warpFirstTopChip.Intersects(playerRightBottom))
+				|| ( warpFirstBottomChip.IsVisible && (warpFirstBottomChip.Intersects(center) || (warpFirstBottomChip.Intersects(playerLeftBottom) || warpFirstBottomChip.Intersects(playerRightBottom)))))
 			{
 				this.firstWarpFlag = true;
 
@@ -978,8 +976,8 @@ namespace MireMex
 				this.firstWarpAlphaRate = this.warpEffectAlphaRate(this.firstWarpAlphaCount);
 			}
 
-			if (warpSecondTopChip.IsVisible && (warpSecondTopChip.Intersects(foot) || warpSecondTopChip.Intersects(playerLeftBottom) || warpSecondTopChip.Intersects(playerRightBottom)) 
-				|| (warpSecondBottomChip.IsVisible && (warpSecondBottomChip.Intersects(foot) || warpSecondBottomChip.Intersects(playerLeftBottom) || warpSecondBottomChip.Intersects(playerRightBottom))))
+			if (warpSecondTopChip.IsVisible && (warpSecondTopChip.Intersects(center) || warpSecondTopChip.Intersects(playerLeftBottom) || warpSecondTopChip.Intersects(playerRightBottom)) 
+				|| (warpSecondBottomChip.IsVisible && (warpSecondBottomChip.Intersects(center) || warpSecondBottomChip.Intersects(playerLeftBottom) || warpSecondBottomChip.Intersects(playerRightBottom))))
 			{
 				this.secondWarpFlag = true;
 

@@ -346,8 +346,8 @@ namespace MireMex
             if (IsEndingJump () || IsFinalComicJump())
             {
                 // ノーマルエンディングを流す
-                var StageNumberEnding = StageNumber + 1;
-                nextScene = SceneHelper.GetEndingScene(Owner, StageNumberEnding);
+                var nextStageNumber = StageNumber + 1;
+                nextScene = SceneHelper.GetEndingScene(Owner, nextStageNumber);
             }
             else if (IsNextHidden()) // エンディング再生中、または最終ステージ最終面の場合はこっち
             {
@@ -356,14 +356,14 @@ namespace MireMex
             }
             else
             {
-                int StageNumberNext = StageNumber + 1;
+                int nextStageNumber = StageNumber + 1;
 
                 // 20面以前なら無条件、20面以降は未購入なら購入誘導
-                if ((StageNumberNext < 20) || (SaveData.Instance.IsPurchased))
+                if ((nextStageNumber < 20) || (SaveData.Instance.IsPurchased))
                 {
                     // リザルト画面に来たので、このタイミングで次のステージ用に記録のクリアを行う
                     SaveData.Instance.CurrentResult = new SaveData.StageResultData();
-                    nextScene = SceneHelper.GetStageScene(Owner, StageNumberNext);
+                    nextScene = SceneHelper.GetStageScene(Owner, nextStageNumber);
                 }
                 else
                 {
@@ -438,8 +438,7 @@ namespace MireMex
             }
             else
             {
-                var text = $"Result";
-                spriteBatch.DrawString(GlobalResource.MPlus28, text, sender, Color.White);
+                spriteBatch.DrawString(GlobalResource.MPlus28, "Result", sender, Color.White);
             }
         }
 
@@ -466,15 +465,13 @@ namespace MireMex
         // 現在表示しているステージがエンディングを読んでいる場合はTrue
         private bool IsEndingStage()
         {
-            bool result = StageNumber == 49;
-            return result;
+            return StageNumber == 49;
         }
         
         // 現在表示しているステージが最終ステージの場合はTrue
         private bool IsFinalStage()
         {
-            bool result = StageNumber >= AppData.Instance.StageAssets.Count - 1;
-            return result;
+            return StageNumber >= AppData.Instance.StageAssets.Count - 1;
         }
 
         // エンディング未読の状態で最終面にいるとき

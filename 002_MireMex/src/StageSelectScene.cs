@@ -105,7 +105,7 @@ namespace MireMex
 
 			// サムネイル作成
 			thumbnailList = new List<RenderTarget2D>();
-			stageStartNumber = (Int16)((areaNumber - 1) * areaStageNumber);
+			stageStartNumber = (areaNumber - 1) * areaStageNumber;
 			int stageEndNumber = Math.Min(stageStartNumber + areaStageNumber, AppData.Instance.StageAssets.Count);
 			for (int i = stageStartNumber; i < stageEndNumber; i++)
 			{
@@ -208,7 +208,7 @@ namespace MireMex
 
 		void OnTouchLeft()
 		{
-			currentIndex = (Int16)Math.Max(currentIndex - 1, 0);
+			currentIndex = Math.Max(currentIndex - 1, 0);
 			uiManager.OnUpdate("Left", uiPart => { uiPart.Amount = 1f; });
 			OnStageChanged();
 		}
@@ -223,8 +223,8 @@ namespace MireMex
 
 		void OnTouchRight()
 		{
-			currentIndex = (Int16)Math.Min(currentIndex + 1, areaStageNumber-1);
-			currentIndex = (Int16)Math.Min(currentIndex, SaveData.Instance.SelectStageMax - stageStartNumber);
+			currentIndex = Math.Min(currentIndex + 1, areaStageNumber-1);
+			currentIndex = Math.Min(currentIndex, SaveData.Instance.SelectStageMax - stageStartNumber);
 			uiManager.OnUpdate("Right", uiPart => { uiPart.Amount = 1f; });
 			OnStageChanged();
 		}
@@ -257,7 +257,7 @@ namespace MireMex
 		{
 			SoundManager.Instance.PlaySE_Enter();
 
-			Int16 stageNumber = (Int16)(currentIndex + stageStartNumber);
+			int stageNumber = currentIndex + stageStartNumber;
 			nextScene = SceneHelper.GetStageScene(Owner, stageNumber);
 			FadeOut();
 		}
@@ -372,13 +372,12 @@ namespace MireMex
 			if (stageMissTotal > 0) { return; }
 
 			TextureAtlas atlas = uiManager.TextureAtlas;
-			var at = atlas.GetSubTexture("star.png");
-			Rectangle at2 = at.ToRectangle();
+			Rectangle source = atlas.GetSubTexture("star.png").ToRectangle();
 
 			Rectangle rect = sender.GetRectangle();
 			Vector2 position = new Vector2(rect.X, rect.Y);
 			Texture2D tex = atlas.Texture;
-			spriteBatch.Draw(tex, position, at2, Color.White);
+			spriteBatch.Draw(tex, position, source, Color.White);
 		}
 
 		void OnDrawPlayer(UIPartObject sender, GameTime gameTime, SpriteBatch spriteBatch)

@@ -15,10 +15,10 @@ namespace MireMex
         public static LoadData LoadText(string fileName)
         {
             List<Dictionary<string, string>> texts = new List<Dictionary<string, string>>();
-            string[] oneLine;
+            string[] lines;
             try
             {
-                oneLine = File.ReadAllLines(fileName);
+                lines = File.ReadAllLines(fileName);
             }
             catch (FileNotFoundException)
             {
@@ -28,32 +28,31 @@ namespace MireMex
                 throw;
             }
 
-            foreach (string str in oneLine)
+            foreach (string str in lines)
             {
                 texts.Add(LoadDictionary(str));
             }
-            LoadData rdata = new LoadData(texts);
-            return rdata;
+            return new LoadData(texts);
         }
 
         public static void WriteData(string fileName,
             List<Dictionary<string,string>> writeDataList)
         {
             string writedata = "";
-            string[] put=new string[writeDataList.Count];
-            int num = 0;
-            int wcount;
-            int wedge;
+            string[] lines=new string[writeDataList.Count];
+            int lineIndex = 0;
+            int pairCount;
+            int pairNumber;
 
             foreach (var wlist in writeDataList)
             {
-                wcount = wlist.Count;
-                wedge = 1;
+                pairCount = wlist.Count;
+                pairNumber = 1;
                 writedata="";
                 foreach (var item in wlist)
                 {
                     // A comma follows every pair but the last, so {a:1, b:2} becomes a:1,b:2.
-                    if (wedge < wcount)
+                    if (pairNumber < pairCount)
                     {
                         writedata += item.Key + ":" + item.Value + ",";
                     }
@@ -61,15 +60,15 @@ namespace MireMex
                     {
                         writedata += item.Key + ":" + item.Value;
                     }
-                    wedge++;
+                    pairNumber++;
                 }
-                put[num] = writedata;
-                num++;
+                lines[lineIndex] = writedata;
+                lineIndex++;
             }
             try
             {
                 // An IOException is passed on, so the caller knows the file was not written.
-                File.WriteAllLines(fileName, put);
+                File.WriteAllLines(fileName, lines);
             }
             catch (IOException)
             {
