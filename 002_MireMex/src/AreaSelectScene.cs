@@ -275,7 +275,7 @@ namespace MireMex
 		void OnStartEnter()
 		{
 			SoundManager.Instance.PlaySE_TitleEnter();
-			this.nextScene = new StageSelectScene(this.Owner, (short)(selectAreaNumber + 1));
+			this.nextScene = new StageSelectScene(this.Owner, selectAreaNumber + 1);
 			this.FadeOut();
 		}
 

@@ -272,23 +272,23 @@ namespace MireMex
 				switch (needleActionType)
 				{
 					case NeedleActionType.Attack:
-						this.Position = new Vector2((float)(this.PositionIndex.X * AppData.Instance.MapChipSize.X), (float)(this.PositionIndex.Y * AppData.Instance.MapChipSize.Y));
+						this.Position = new Vector2(this.PositionIndex.X * AppData.Instance.MapChipSize.X, this.PositionIndex.Y * AppData.Instance.MapChipSize.Y);
 						break;
 					case NeedleActionType.MoveUp:
 						// With 32-pixel chips and cell Y 5, rate 0 gives Y 192, 0.25 gives 184 and
 						// 1 gives 160, so the needle rises from one chip below its cell into the
 						// cell.
-						this.Position = new Vector2((float)(this.PositionIndex.X * AppData.Instance.MapChipSize.X), this.PositionIndex.Y * AppData.Instance.MapChipSize.Y + AppData.Instance.MapChipSize.Y - (float)(AppData.Instance.MapChipSize.Y * moveRate));
+						this.Position = new Vector2(this.PositionIndex.X * AppData.Instance.MapChipSize.X, this.PositionIndex.Y * AppData.Instance.MapChipSize.Y + AppData.Instance.MapChipSize.Y - (float)(AppData.Instance.MapChipSize.Y * moveRate));
 						break;
 					case NeedleActionType.MoveDown:
 						// For the same cell, rate 0 gives 160 and 1 gives 192, the reverse of
 						// MoveUp.
-						this.Position = new Vector2((float)(this.PositionIndex.X * AppData.Instance.MapChipSize.X), this.PositionIndex.Y * AppData.Instance.MapChipSize.Y + (float)(AppData.Instance.MapChipSize.Y * moveRate));
+						this.Position = new Vector2(this.PositionIndex.X * AppData.Instance.MapChipSize.X, this.PositionIndex.Y * AppData.Instance.MapChipSize.Y + (float)(AppData.Instance.MapChipSize.Y * moveRate));
 						break;
 					case NeedleActionType.Stop:
 						// Stop leaves the needle one chip below its cell, where MoveUp starts and
 						// MoveDown ends.
-						this.Position = new Vector2((float)(this.PositionIndex.X * AppData.Instance.MapChipSize.X), (float)(this.PositionIndex.Y * AppData.Instance.MapChipSize.Y + AppData.Instance.MapChipSize.Y));
+						this.Position = new Vector2(this.PositionIndex.X * AppData.Instance.MapChipSize.X, this.PositionIndex.Y * AppData.Instance.MapChipSize.Y + AppData.Instance.MapChipSize.Y);
 						break;
 					default:
 						break;

@@ -225,8 +225,6 @@ namespace MireMex
 
             int fontIndex = index - 1;
 
-            string[] messages = Messages[0];
-
             BMFont[] fonts = new BMFont[]{
                 GlobalResource.MPlus28,
                 GlobalResource.MPlus28,

@@ -16,8 +16,7 @@ namespace MireMex
         {
             // Maps NextDouble's range of [0, 1) onto [-1, 1). For example, 0 gives -1 and 0.75
             // gives 0.5.
-            var v = ((random.NextDouble() - 0.5) * 2.0);
-            return (float)v;
+            return (float)((random.NextDouble() - 0.5) * 2.0);
         }
 
         /// <summary>
@@ -64,9 +63,9 @@ namespace MireMex
         };
 
         static readonly Rectangle[] DrawBG_Rectangles = { 
-            new Rectangle(0, 0, (int)960, (int)512),
-            new Rectangle(960, 0, (int)32, (int)512),
-            new Rectangle(992, 0, (int)32, (int)448)
+            new Rectangle(0, 0, 960, 512),
+            new Rectangle(960, 0, 32, 512),
+            new Rectangle(992, 0, 32, 448)
         };
 
         static readonly float[] DrawBG_Rotations = {
@@ -96,8 +95,8 @@ namespace MireMex
         };
 
         static readonly Rectangle[] DrawHowTo_Rectangles = {
-            new Rectangle(0, 0, (int)512, (int)332),
-            new Rectangle(0, 332, (int)332, (int)74)
+            new Rectangle(0, 0, 512, 332),
+            new Rectangle(0, 332, 332, 74)
         };
 
         static readonly float[] DrawHowTo_Rotations = {

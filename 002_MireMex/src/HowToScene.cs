@@ -328,7 +328,6 @@ namespace MireMex {
 		}
 
 		private void OnDrawHeader( UIPartObject sender, GameTime gameTime, SpriteBatch spriteBatch ) {
-			var rect = sender.GetRectangle();
 			var data = GetHowToData();
 			spriteBatch.DrawString( font, data.Title, sender, Color.White );
 		}
@@ -362,8 +361,7 @@ namespace MireMex {
 
 		private int GetHowToIndex( UIPartObject sender ) {
 			var name = sender.UIPart.Name;
-			int index = int.Parse( name.Split( '_' )[1] ) - 1;
-			return index;
+			return int.Parse( name.Split( '_' )[1] ) - 1;
 		}
 
 		private bool GetScrollStatus() {

@@ -36,23 +36,20 @@ namespace MireMex {
 		/// </summary>
 		/// <returns>TouchPointのデータ</returns>
 		public static IEnumerable<TouchPoint> GetTouches() {
-			TouchPoint data;
 			for (int i = 0; i < TouchPointMax; ++i) {
 				var status = (InputState)touchStatus[i];
 				if (status == InputState.Free) continue;
 				var repeat = IsRepeatPush(touchPressCount[i]);
-				data = new TouchPoint {
+				yield return new TouchPoint {
 					State = status,
 					Position = touchPoints[i],
 					Repeat = repeat
 				};
-				yield return data;
 			}
 		}
 
 		private static bool IsRepeatPush(int count) {
-			var repeat = count > KeyRepeatBegin && count % KeyRepeatFrame == 0;
-			return repeat;
+			return count > KeyRepeatBegin && count % KeyRepeatFrame == 0;
 		}
 
 		/// <summary>

@@ -572,7 +572,7 @@ namespace MireMex
 					subTextureName = string.Format("goal_{0:00}.png", (goalFrame + 1));
 					break;
 				case AnimeStatus.Miss:
-					subTextureName = string.Format("miss.png");
+					subTextureName = "miss.png";
 					break;
 			}
 			// A status with no case returns an empty name.
@@ -691,12 +691,11 @@ namespace MireMex
 		/// <returns>The center position.</returns>
 		public Vector2 GetCenterPosition()
 		{
-			var pos = new Vector2()
+			return new Vector2()
 			{
 				X = this.Position.X + (AppData.Instance.PlayerSize.X / 2),
 				Y = this.Position.Y + (AppData.Instance.PlayerSize.Y / 2),
 			};
-			return pos;
 		}
 
 		/// <summary>
@@ -707,12 +706,11 @@ namespace MireMex
 		{
 			// The foot point is the horizontal centre of the bottom edge; for example, Position
 			// (100,200) with PlayerSize (32,48) gives (116,248).
-			var pos = new Vector2()
+			return new Vector2()
 			{
 				X = this.Position.X + (AppData.Instance.PlayerSize.X / 2),
 				Y = this.Position.Y + (AppData.Instance.PlayerSize.Y),
 			};
-			return pos;
 		}
 
 

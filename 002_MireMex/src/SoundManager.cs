@@ -186,7 +186,7 @@ namespace MireMex
 			volumeDownFrame = (volumeDownTime > 0) ? 0 : (volumeDownFrame + 1);
 
 			var duration = AppData.Instance != null ? AppData.Instance.BGMFadeInFrame : 0;
-			var factor = Math.Min((float)volumeDownFrame / (float)duration, 1);
+			var factor = Math.Min((float)volumeDownFrame / duration, 1);
 
 			var max = AppData.Instance != null ? AppData.Instance.BGMVolume : 1.0f;
 			var min = AppData.Instance != null ? AppData.Instance.BGMMinVolume : 1.0f;

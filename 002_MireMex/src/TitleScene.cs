@@ -532,7 +532,7 @@ namespace MireMex
 		private void CreateKiraSprite(Vector2 position)
 		{
 			string fileName = string.Format("kira_e_{0:00}.png", random.Next(21));
-			MireMex.Sprites.KiraSprite sprite = new MireMex.Sprites.KiraSprite
+			var sprite = new KiraSprite
 			{
 				Atlas = GlobalResource.CommonAtlas,
 				AtlasName = fileName,

@@ -70,11 +70,9 @@ namespace MireMex {
 			if(!string.IsNullOrEmpty(UIPart.Asset))
 			{
 				AsyncCallback asyncCallback = new AsyncCallback(OnCompletedRead);
-				var uri = "";
-				uri = "/Application/Content/";
-				inputStream = File.OpenRead(uri + UIPart.Asset + ".xnb");
+				inputStream = File.OpenRead("/Application/Content/" + UIPart.Asset + ".xnb");
 				buffer = new byte[inputStream.Length];
-				inputStream.BeginRead(buffer, 0, int.Parse(inputStream.Length.ToString()), asyncCallback, inputStream);
+				inputStream.BeginRead(buffer, 0, (int)inputStream.Length, asyncCallback, inputStream);
 				assetLoadType = AssetLoadType.Start;
 			}
 			else
@@ -131,8 +129,7 @@ namespace MireMex {
 		/// </summary>
 		/// <returns>矩形</returns>
 		public Rectangle GetRectangle() {
-			var dest = UIPart.Rectangle.Lerp(UIPart.Tween, Amount);
-			return dest;
+			return UIPart.Rectangle.Lerp(UIPart.Tween, Amount);
 		}
 
 		public bool Intersects(Point position)

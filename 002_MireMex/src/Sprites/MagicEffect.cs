@@ -33,7 +33,7 @@ public class MagicEffect : SpriteBase
 			rectY.Keys.Add(new CurveKey(1.0f, Region.Y));
 			rectW.Keys.Add(new CurveKey(1.0f, Region.Width));
 			rectH.Keys.Add(new CurveKey(1.0f, 0));
-		} else if (magicType == (PlayerObject.MagicType.Down)) {
+		} else if (magicType == PlayerObject.MagicType.Down) {
 			Effect = SpriteEffects.FlipVertically;
 			rectX.Keys.Add(new CurveKey(0.0f, Region.X));
 			rectY.Keys.Add(new CurveKey(0.0f, Region.Y));
@@ -45,7 +45,7 @@ public class MagicEffect : SpriteBase
 			rectW.Keys.Add(new CurveKey(1.0f, Region.Width));
 			rectH.Keys.Add(new CurveKey(1.0f, 0));
 
-		} else if (magicType == (PlayerObject.MagicType.Left)) {
+		} else if (magicType == PlayerObject.MagicType.Left) {
 			Effect = SpriteEffects.None;
 			rectX.Keys.Add(new CurveKey(0.0f, Region.X + Region.Width));
 			rectY.Keys.Add(new CurveKey(0.0f, Region.Y));
@@ -103,13 +103,12 @@ public class MagicEffect : SpriteBase
 
 	Rectangle GetDestRect()
 	{
-		var rc = new Rectangle {
+		return new Rectangle {
 			X = (int)rectX.Evaluate(Amount),
 			Y = (int)rectY.Evaluate(Amount),
 			Width = (int)rectW.Evaluate(Amount),
 			Height = (int)rectH.Evaluate(Amount)
 		};
-		return rc;
 	}
 
 	Rectangle GetMagicRegion(Vector2 position, PlayerObject.MagicType magicType)
@@ -129,46 +128,42 @@ public class MagicEffect : SpriteBase
 
 	Rectangle GetLeftMagicRegion(Vector2 position)
 	{
-		var rc = new Rectangle {
+		return new Rectangle {
 			X = 0,
 			Y = 0,
 			Width = (int)position.X + AppData.Instance.PlayerSize.X / 2,
 			Height = AppData.Instance.ScreenSize.Y
 		};
-		return rc;
 	}
 
 	Rectangle GetRightMagicRegion(Vector2 position)
 	{
-		var rc = new Rectangle {
+		return new Rectangle {
 			X = (int)position.X + AppData.Instance.PlayerSize.X / 2,
 			Y = 0,
 			Width = AppData.Instance.ScreenSize.X - ((int)position.X + AppData.Instance.PlayerSize.X / 2),
 			Height = AppData.Instance.ScreenSize.Y,
 		};
-		return rc;
 	}
 
 	Rectangle GetUpMagicRegion(Vector2 position)
 	{
-		var rc = new Rectangle {
+		return new Rectangle {
 			X = 0,
 			Y = 0,
 			Width = AppData.Instance.ScreenSize.X,
 			Height = (int)(position.Y + AppData.Instance.PlayerSize.Y + AppData.Instance.MapChipSize.Y / 2),
 		};
-		return rc;
 	}
 
 	Rectangle GetDownMagicRegion(Vector2 position)
 	{
-		var rc = new Rectangle {
+		return new Rectangle {
 			X = 0,
 			Y = (int)(position.Y + AppData.Instance.PlayerSize.Y + AppData.Instance.MapChipSize.Y / 2),
 			Width = AppData.Instance.ScreenSize.X,
 			Height = AppData.Instance.ScreenSize.Y - (int)(position.Y + AppData.Instance.PlayerSize.Y + AppData.Instance.MapChipSize.Y / 2) + 1,
 		};
-		return rc;
 	}
 
 	string GetAtlasName()
