@@ -16,7 +16,7 @@ namespace MireMex.Tests
     [CollectionDefinition("Graphics")]
     public class GraphicsCollection : ICollectionFixture<GraphicsFixture> { }
 
-    /// <summary>Job 18: XML and binary BMFont files load; MeasureString and DrawString place the glyphs.</summary>
+    /// <summary>XML and binary BMFont files load; MeasureString and DrawString place the glyphs.</summary>
     [Collection("Graphics")]
     public class BMFontTests : IDisposable
     {

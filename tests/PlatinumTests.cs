@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MireMex.Tests
 {
-    /// <summary>Job 16: Platinum.Map.Load reads .fmf and .xml maps and refuses other files.</summary>
+    /// <summary>Platinum.Map.Load reads .fmf and .xml maps and refuses other files.</summary>
     public class PlatinumTests : IDisposable
     {
         readonly string dir = Directory.CreateTempSubdirectory("h_map").FullName;

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MireMex.Tests
 {
-    /// <summary>Job 17: TextBasic's key:value lines read back into the dictionaries written; a failed read or write throws.</summary>
+    /// <summary>TextBasic's key:value lines read back into the dictionaries written; a failed read or write throws.</summary>
     public class TextBasicTests
     {
         [Fact]
