@@ -424,29 +424,29 @@ namespace MireMex
 			// すべてのブロック更新
 			foreach (KeyValuePair<string, List<ChipObject>> layer in this.chipObjectList)
 			{
-				foreach (ChipObject line in layer.Value)
+				foreach (ChipObject chip in layer.Value)
 				{
 					// アニメーションするブロックの場合切り替え
-					if (line.IsAnimation)
+					if (chip.IsAnimation)
 					{
-						if(line.Type >= BlockType.GroundAnimation1 && line.Type <= BlockType.GroundAnimation4)
+						if(chip.Type >= BlockType.GroundAnimation1 && chip.Type <= BlockType.GroundAnimation4)
 						{
-							line.SrcRect = new Microsoft.Xna.Framework.Rectangle((3 + (int)(gameTime.TotalGameTime.TotalMilliseconds / 250) % 4) * line.SrcRect.Width, line.SrcRect.Y, line.SrcRect.Width, line.SrcRect.Height);
+							chip.SrcRect = new Microsoft.Xna.Framework.Rectangle((3 + (int)(gameTime.TotalGameTime.TotalMilliseconds / 250) % 4) * chip.SrcRect.Width, chip.SrcRect.Y, chip.SrcRect.Width, chip.SrcRect.Height);
 						}
 						else
 						{
-							line.SrcRect = new Microsoft.Xna.Framework.Rectangle((3 + (int)(gameTime.TotalGameTime.TotalMilliseconds / 250) % 4) * line.SrcRect.Width, line.SrcRect.Y, line.SrcRect.Width, line.SrcRect.Height);
+							chip.SrcRect = new Microsoft.Xna.Framework.Rectangle((3 + (int)(gameTime.TotalGameTime.TotalMilliseconds / 250) % 4) * chip.SrcRect.Width, chip.SrcRect.Y, chip.SrcRect.Width, chip.SrcRect.Height);
 						}
 					}
 
-					if (line.Type == BlockType.ChangeVisibleBlock)
+					if (chip.Type == BlockType.ChangeVisibleBlock)
 					{
-						line.IsVisible = this.changeVisibleBlockFlg;
+						chip.IsVisible = this.changeVisibleBlockFlg;
 
-						line.DrawColor = this.changeVisibleFadeOutColor;
+						chip.DrawColor = this.changeVisibleFadeOutColor;
 					}
 					
-					line.Update();
+					chip.Update();
 
 					double changeCountValue = (time - this.changeNeedleActionTime) / (1000f * AppData.Instance.ActionNeedleMoveUpSecond);
 					if (this.mapNeedleActionType == NeedleActionType.MoveDown)
@@ -454,7 +454,7 @@ namespace MireMex
 						changeCountValue = (time - this.changeNeedleActionTime) / (1000f * AppData.Instance.ActionNeedleMoveDownSecond);
 					}
 
-					line.NeedleAction(this.mapNeedleActionType, changeCountValue);
+					chip.NeedleAction(this.mapNeedleActionType, changeCountValue);
 				}
 			}
 		}
@@ -472,9 +472,9 @@ namespace MireMex
 					continue;
 				}
 
-				foreach (ChipObject line in layer.Value)
+				foreach (ChipObject chip in layer.Value)
 				{
-					line.IsVisible = changeValue;
+					chip.IsVisible = changeValue;
 				}
 			}
 		}
@@ -495,20 +495,20 @@ namespace MireMex
 					continue;
 				}
 
-				foreach (ChipObject line in layer.Value)
+				foreach (ChipObject chip in layer.Value)
 				{
 					var texture = mapchip;
 
 					// 魔法でブロック装飾を消すため別処理で書く
-					if (line.Type != BlockType.MirrorBlock && line.Type != BlockType.LifeBlock)
+					if (chip.Type != BlockType.MirrorBlock && chip.Type != BlockType.LifeBlock)
 					{
-						line.DrawRect(texture, spriteBatch, Vector2.Zero);
+						chip.DrawRect(texture, spriteBatch, Vector2.Zero);
 					}
 
 					// 1レイヤ中の1ブロック単位で画像情報を作成
 					if (this.firstWarpFlag || this.firstWarpAlphaCount > 0)
 					{
-						if (line.Type == BlockType.WarpFirstDoorBottom)
+						if (chip.Type == BlockType.WarpFirstDoorBottom)
 						{
 							// 描画する瞬間移動用の画像位置を生成
 							int index = 0;
@@ -523,13 +523,13 @@ namespace MireMex
 							rec.Width = 40;
 							rec.X = rec.X + (index * rec.Width);
 
-							spriteBatch.Draw(textureAtlas.Texture, new Vector2(line.Position.X, line.Position.Y - 60), rec, Microsoft.Xna.Framework.Color.White * this.firstWarpAlphaRate);
+							spriteBatch.Draw(textureAtlas.Texture, new Vector2(chip.Position.X, chip.Position.Y - 60), rec, Microsoft.Xna.Framework.Color.White * this.firstWarpAlphaRate);
 						}
 					}
 
 					if (this.secondWarpFlag || this.secondWarpAlphaCount > 0)
 					{
-						if (line.Type == BlockType.WarpSecondDoorBottom)
+						if (chip.Type == BlockType.WarpSecondDoorBottom)
 						{
 							// 描画する瞬間移動用の画像位置を生成
 							int index = 0;
@@ -544,7 +544,7 @@ namespace MireMex
 							rec.Width = 40;
 							rec.X = rec.X + (index * rec.Width);
 
-							spriteBatch.Draw(textureAtlas.Texture, new Vector2(line.Position.X, line.Position.Y - 60), rec, Microsoft.Xna.Framework.Color.White * this.secondWarpAlphaRate);
+							spriteBatch.Draw(textureAtlas.Texture, new Vector2(chip.Position.X, chip.Position.Y - 60), rec, Microsoft.Xna.Framework.Color.White * this.secondWarpAlphaRate);
 						}
 					}
 				}
@@ -558,25 +558,25 @@ namespace MireMex
 					continue;
 				}
 
-				foreach (ChipObject line in layer.Value)
+				foreach (ChipObject chip in layer.Value)
 				{
 					// 魔法でブロック装飾を消すため別処理で書く
-					if (line.Type == BlockType.MirrorBlock || line.Type == BlockType.LifeBlock)
+					if (chip.Type == BlockType.MirrorBlock || chip.Type == BlockType.LifeBlock)
 					{
 						var texture = mapchip;
 
-						if (line.Damage <= AppData.Instance.MagicDamageMax)
+						if (chip.Damage <= AppData.Instance.MagicDamageMax)
 						{
-							line.DrawRect(texture, spriteBatch, Vector2.Zero);
+							chip.DrawRect(texture, spriteBatch, Vector2.Zero);
 
 							// ミラーブロックの場合装飾を描画
-							if (line.Type == BlockType.MirrorBlock)
+							if (chip.Type == BlockType.MirrorBlock)
 							{
-								line.DamageDraw(spriteBatch, textureAtlas, "hibi.png", Vector2.Zero);
+								chip.DamageDraw(spriteBatch, textureAtlas, "hibi.png", Vector2.Zero);
 							}
 							else
 							{
-								line.DamageDraw(spriteBatch, textureAtlas, "lifedamage.png", Vector2.Zero);
+								chip.DamageDraw(spriteBatch, textureAtlas, "lifedamage.png", Vector2.Zero);
 							}
 						}
 					}
@@ -584,11 +584,11 @@ namespace MireMex
 			}
 
 			// エフェクト描画
-			foreach (EffectObject line in this.effectList.Values)
+			foreach (EffectObject effect in this.effectList.Values)
 			{
-				if (line.AssetName == "bloken")
+				if (effect.AssetName == "bloken")
 				{
-					int num = line.Time / 10;
+					int num = effect.Time / 10;
 					if (num > 2)
 					{
 						num = 2;
@@ -603,18 +603,18 @@ namespace MireMex
 					Rectangle rect = subTexture.ToRectangle();
 
 					Texture2D texture = textureAtlas.Texture;
-					spriteBatch.Draw(texture, line.Pos, rect, Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw(texture, effect.Pos, rect, Microsoft.Xna.Framework.Color.White);
 				}
-				else if(line.AssetName == "kira")
+				else if(effect.AssetName == "kira")
 				{
-					int num = line.Time / 2;
+					int num = effect.Time / 2;
 					
 					string checkString = string.Format("kira_e_{0:00}.png", num);
 					SubTexture subTexture = textureAtlas.GetSubTexture(checkString);
 					Rectangle rect = subTexture.ToRectangle();
 
 					Texture2D texture = textureAtlas.Texture;
-					spriteBatch.Draw(texture, line.Pos, rect, Microsoft.Xna.Framework.Color.White);
+					spriteBatch.Draw(texture, effect.Pos, rect, Microsoft.Xna.Framework.Color.White);
 				}
 			}
 		}
@@ -635,11 +635,11 @@ namespace MireMex
 
 			Vector2 foot = player.GetFootPosition();
 
-			foreach (ChipObject line in this.GetGroundEnumerator())
+			foreach (ChipObject chip in this.GetGroundEnumerator())
 			{
-				if (line.IsVisible && line.Intersects(foot) && line.Position.Y > player.FallPosition.Y)
+				if (chip.IsVisible && chip.Intersects(foot) && chip.Position.Y > player.FallPosition.Y)
 				{
-					player.Position.Y = line.Position.Y - AppData.Instance.PlayerSize.Y;
+					player.Position.Y = chip.Position.Y - AppData.Instance.PlayerSize.Y;
 					player.FallPosition = player.GetFootPosition() + new Vector2(0.0f, -1.0f);
 					hit = true;
 					break;
@@ -657,20 +657,20 @@ namespace MireMex
 		{
 			Vector2 foot = player.GetFootPosition();
 
-			foreach (ChipObject line in this.GetGroundEnumerator())
+			foreach (ChipObject chip in this.GetGroundEnumerator())
 			{
-				if (line.IsVisible)
+				if (chip.IsVisible)
 				{
 					// 通常落下時のブロックに当たった瞬間のダメージ
-					if ( (line.Intersects(foot) && beforeStatus == PlayerObject.AnimeStatus.Fall && player.animeStatus != PlayerObject.AnimeStatus.Fall) ||
+					if ( (chip.Intersects(foot) && beforeStatus == PlayerObject.AnimeStatus.Fall && player.animeStatus != PlayerObject.AnimeStatus.Fall) ||
 						 // ハネて下からブロックを壊した場合ダメージ
-						 (beforeStatus != PlayerObject.AnimeStatus.Jump && player.animeStatus == PlayerObject.AnimeStatus.Jump && line.Intersects(this.beforePosition))
+						 (beforeStatus != PlayerObject.AnimeStatus.Jump && player.animeStatus == PlayerObject.AnimeStatus.Jump && chip.Intersects(this.beforePosition))
 					   )
 					{
-						if (line.Type == BlockType.LifeBlock)
+						if (chip.Type == BlockType.LifeBlock)
 						{
 							SoundManager.Instance.PlaySE(SeName.glass_hibi);
-							line.Damage += 1;
+							chip.Damage += 1;
 						}
 					}
 				}
@@ -689,9 +689,9 @@ namespace MireMex
 			Vector2 left = player.GetLeftBodyPosition();
 			this.beforeStatus = player.animeStatus;
 
-			foreach (ChipObject line in this.GetGroundEnumerator())
+			foreach (ChipObject chip in this.GetGroundEnumerator())
 			{
-				if (line.IsVisible && line.Intersects(left))
+				if (chip.IsVisible && chip.Intersects(left))
 				{
 					return true;
 				}
@@ -709,9 +709,9 @@ namespace MireMex
 		{
 			Vector2 right = player.GetRightBodyPosition();
 
-			foreach (ChipObject line in this.GetGroundEnumerator())
+			foreach (ChipObject chip in this.GetGroundEnumerator())
 			{
-				if (line.IsVisible && line.Intersects(right))
+				if (chip.IsVisible && chip.Intersects(right))
 				{
 					return true;
 				}
@@ -770,9 +770,9 @@ namespace MireMex
 		{
 			Vector2 center = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.Needle))
+			foreach (ChipObject chip in this.GetBlockEnumerator(BlockType.Needle))
 			{
-				if (line.Intersects(center) && line.IsVisible)
+				if (chip.Intersects(center) && chip.IsVisible)
 				{
 					return true;
 				}
@@ -791,9 +791,9 @@ namespace MireMex
 		{
 			Vector2 center = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.MirrorChangeNeedle))
+			foreach (ChipObject chip in this.GetBlockEnumerator(BlockType.MirrorChangeNeedle))
 			{
-				if (line.Intersects(center) && line.IsVisible && line.IsMirror == false)
+				if (chip.Intersects(center) && chip.IsVisible && chip.IsMirror == false)
 				{
 					return true;
 				}
@@ -811,9 +811,9 @@ namespace MireMex
 		{
 			Vector2 center = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.ActionNeedleType))
+			foreach (ChipObject chip in this.GetBlockEnumerator(BlockType.ActionNeedleType))
 			{
-				if (line.Intersects(center) && line.IsVisible &&  this.mapNeedleActionType == NeedleActionType.Attack )
+				if (chip.Intersects(center) && chip.IsVisible &&  this.mapNeedleActionType == NeedleActionType.Attack )
 				{
 					return true;
 				}
@@ -828,12 +828,12 @@ namespace MireMex
 		/// <param name="player">プレイヤー</param>
 		public void JumpBlockLifeStatus(PlayerObject player)
 		{
-			foreach (ChipObject line in this.GetGroundEnumerator())
+			foreach (ChipObject chip in this.GetGroundEnumerator())
 			{
 				// 通常落下時のブロックに当たった瞬間のダメージ
-				if (line.IsVisible &&
+				if (chip.IsVisible &&
 					player.animeStatus == PlayerObject.AnimeStatus.Jump &&
-					line.Intersects(this.beforePosition) && line.Type == BlockType.JumpBlock)
+					chip.Intersects(this.beforePosition) && chip.Type == BlockType.JumpBlock)
 				{
 					SoundManager.Instance.PlaySE(SeName.bane);
 					player.jumpSpeed -= (AppData.Instance.PlayerJumpPower * (-AppData.Instance.JumpBlockRate));
@@ -849,28 +849,28 @@ namespace MireMex
 		{
 			Vector2 center = player.GetCenterPosition();
 
-			foreach (ChipObject line in this.GetBlockEnumerator(BlockType.Switch))
+			foreach (ChipObject chip in this.GetBlockEnumerator(BlockType.Switch))
 			{
 				// 通常落下時のブロックに当たった瞬間のダメージ
-				if (line.IsVisible && line.Intersects(center))
+				if (chip.IsVisible && chip.Intersects(center))
 				{
-					line.IsVisible = false;
+					chip.IsVisible = false;
 					this.changeSwitchLayerVisible(true);
 
 					SoundManager.Instance.PlaySE(SeName.switch_push);
 
-					foreach (ChipObject changeLine in this.GetBlockEnumerator(BlockType.ChangeVisibleBlock))
+					foreach (ChipObject changeChip in this.GetBlockEnumerator(BlockType.ChangeVisibleBlock))
 					{
-						if(this.stageMap.Layer[changeLine.LayerID].Name == "Switch")
+						if(this.stageMap.Layer[changeChip.LayerID].Name == "Switch")
 						{
 							this.hiddenBlockMapFlg = true;
 							break;
 						}
 					}
 
-					foreach (ChipObject changeLine in this.GetBlockEnumerator(BlockType.ActionNeedleType))
+					foreach (ChipObject changeChip in this.GetBlockEnumerator(BlockType.ActionNeedleType))
 					{
-						if (this.stageMap.Layer[changeLine.LayerID].Name == "Switch")
+						if (this.stageMap.Layer[changeChip.LayerID].Name == "Switch")
 						{
 							this.changeUpBlockMapflg = true;
 							break;
@@ -1031,14 +1031,14 @@ namespace MireMex
 				}
 
 				// 画像の上にさに描画する部分
-				foreach (ChipObject line in layer.Value)
+				foreach (ChipObject chip in layer.Value)
 				{
 					// 魔法でブロック装飾を消すため別処理で書く
-					if (line.Type == BlockType.MirrorBlock || line.Type == BlockType.MirrorChangeNeedle)
+					if (chip.Type == BlockType.MirrorBlock || chip.Type == BlockType.MirrorChangeNeedle)
 					{
-						if (line.IsVisible)
+						if (chip.IsVisible)
 						{
-							var prePositionIndex = line.PositionIndex;
+							var prePositionIndex = chip.PositionIndex;
 
 							var playerPosX = position.X + (AppData.Instance.PlayerSize.X / 2);
 							var playerPosY = position.Y + AppData.Instance.PlayerSize.Y + (AppData.Instance.MapChipSize.Y / 2);
@@ -1055,14 +1055,14 @@ namespace MireMex
 									// 近い左右判定
 									if ((direction == PlayerObject.Direction.Left) == (prePositionIndex.X < positionIndex.X) && prePositionIndex.X != positionIndex.X)
 									{
-										if (line.Type == BlockType.MirrorBlock)
+										if (chip.Type == BlockType.MirrorBlock)
 										{
 											prePositionIndex.X = (2 * positionIndex.X) - prePositionIndex.X;
-											line.Damage += 1;
+											chip.Damage += 1;
 										}
 										else
 										{
-											line.IsMirror = !line.IsMirror;
+											chip.IsMirror = !chip.IsMirror;
 										}
 									}
 									break;
@@ -1071,14 +1071,14 @@ namespace MireMex
 									// 近い上下判定
 									if ((magicType == PlayerObject.MagicType.Up) == (prePositionIndex.Y <= positionIndex.Y) && prePositionIndex.Y != positionIndex.Y)
 									{
-										if (line.Type == BlockType.MirrorBlock)
+										if (chip.Type == BlockType.MirrorBlock)
 										{
 											prePositionIndex.Y = (2 * positionIndex.Y) - prePositionIndex.Y;
-											line.Damage += 1;
+											chip.Damage += 1;
 										}
 										else
 										{
-											line.IsMirror = !line.IsMirror;
+											chip.IsMirror = !chip.IsMirror;
 										}
 
 									}
@@ -1091,16 +1091,16 @@ namespace MireMex
 								count = this.effectList.Keys.Max() + 1;
 							}
 
-							if (prePositionIndex != line.PositionIndex && line.Damage == (AppData.Instance.MagicDamageMax + 1) )
+							if (prePositionIndex != chip.PositionIndex && chip.Damage == (AppData.Instance.MagicDamageMax + 1) )
 							{
-								this.effectList.Add(count, new EffectObject(30, line.Position, "bloken"));
+								this.effectList.Add(count, new EffectObject(30, chip.Position, "bloken"));
 							}
-							else if (prePositionIndex != line.PositionIndex && line.Damage <= AppData.Instance.MagicDamageMax)
+							else if (prePositionIndex != chip.PositionIndex && chip.Damage <= AppData.Instance.MagicDamageMax)
 							{
-								this.effectList.Add(count, new EffectObject(42, new Vector2(line.PositionIndex.X * 40, line.PositionIndex.Y * 40), "kira"));
+								this.effectList.Add(count, new EffectObject(42, new Vector2(chip.PositionIndex.X * 40, chip.PositionIndex.Y * 40), "kira"));
 							}
 
-							line.UpdatePosition(prePositionIndex);
+							chip.UpdatePosition(prePositionIndex);
 						}
 					}
 				}
