@@ -11,9 +11,6 @@ using Microsoft.Xna.Framework.Media;
 using Sce.PlayStation.Core;
 using Sce.PlayStation.Core.Audio;
 
-using Debug = System.Diagnostics.Debug;
-using Path = System.IO.Path;
-
 namespace MireMex
 {
 	/// <summary>
